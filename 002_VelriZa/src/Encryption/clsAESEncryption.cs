@@ -184,12 +184,12 @@ namespace VelriZa.Encryption
                     }
                     else
                     {
-                        throw new Exception("DecryptText: Length of Key is not the expected length of 16.");
+                        throw new Exception("EncryptText: Length of Key is not the expected length of 16.");
                     }
                 }
                 else
                 {
-                    throw new Exception("DecryptText: Length of Initialization Vector is not the expected length of 16.");
+                    throw new Exception("EncryptText: Length of Initialization Vector is not the expected length of 16.");
                 }
             }
             catch (Exception e)
