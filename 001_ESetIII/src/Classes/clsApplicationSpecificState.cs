@@ -1,4 +1,3 @@
-using VelriZa.Configuration;
 
 namespace ESetIII.Classes
 {

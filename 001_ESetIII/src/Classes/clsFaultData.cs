@@ -18,7 +18,7 @@ namespace ESetIII.Classes
         /// <summary>
         /// This variable will hold the type of control we are dealing with.
         /// </summary>
-        private BaseClasses.clsBRARIMEXBase.ControlTypes _typ = BaseClasses.clsBRARIMEXBase.ControlTypes.UNDEFINED;
+        private BaseClasses.clsBRARIMEXBase.ControlTypes _typ = BaseClasses.clsBRARIMEXBase.ControlTypes.NONE;
 
         /// <summary>
         /// This variable indicates whether or not the checksum is valid.
@@ -363,7 +363,7 @@ namespace ESetIII.Classes
         /// <summary>
         /// This variable will hold the type of control we are dealing with.
         /// </summary>
-        private BaseClasses.clsBRARIMEXBase.ControlTypes _typ = BaseClasses.clsBRARIMEXBase.ControlTypes.UNDEFINED;
+        private BaseClasses.clsBRARIMEXBase.ControlTypes _typ = BaseClasses.clsBRARIMEXBase.ControlTypes.NONE;
 
         /// <summary>
         /// This variable indicates whether or not all checksums are valid.
@@ -477,7 +477,7 @@ namespace ESetIII.Classes
         /// <summary>
         /// This variable will hold the type of control we are dealing with.
         /// </summary>
-        private BaseClasses.clsBRARIMEXBase.ControlTypes _typ = BaseClasses.clsBRARIMEXBase.ControlTypes.UNDEFINED;
+        private BaseClasses.clsBRARIMEXBase.ControlTypes _typ = BaseClasses.clsBRARIMEXBase.ControlTypes.NONE;
 
         /// <summary>
         /// This variable will hold the fault counter value.

@@ -24,7 +24,7 @@ namespace ESetIII.Classes
         /// <summary>
         /// This variable holds the type of control we are dealing with.
         /// </summary>
-        private BaseClasses.clsBRARIMEXBase.ControlTypes _typ = BaseClasses.clsBRARIMEXBase.ControlTypes.UNDEFINED;
+        private BaseClasses.clsBRARIMEXBase.ControlTypes _typ = BaseClasses.clsBRARIMEXBase.ControlTypes.NONE;
 
         /// <summary>
         /// This list will hold all the non-hex data.

@@ -659,7 +659,7 @@ namespace ESetIII.Classes.Controls
         /// Write Settings
         /// </summary>
         /// <param name="cls">Settings object that already has saved curve values selected</param>
-        public override void WriteCalibrationSettings(ESetIII.Classes.BaseClasses.clsSettings cls) {
+        public override void WriteCalibrationSettings(ESetIII.Classes.clsSettings cls) {
 
 
             clsLogging objLogging = clsLogging.Instance(ref _sfkState);

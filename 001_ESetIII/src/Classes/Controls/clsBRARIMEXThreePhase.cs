@@ -3,7 +3,7 @@
 using System;
 using System.Collections;
 using VelriZa;
-using VelriZa.Language;
+using ESetIII.Classes.BaseClasses;
 using VelriZa.State;
 using VelriZa.ErrorHandling;
 

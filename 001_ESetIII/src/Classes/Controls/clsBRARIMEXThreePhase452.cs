@@ -1,8 +1,5 @@
 using ESetIII.Classes.BaseClasses;
-using ESetIII.Classes.Communications;
 using ESetIII.Classes.Curves;
-using ESetIII.Classes.Objects;
-using GeneralUtils.ALTAVIA_Event_Log;
 using System;
 using System.Collections;
 using System.Configuration;

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Threading;
 using System.Text;
 using ESetIII.Classes.BaseClasses;
-using ESetIII.Classes.Data;
 using VelriZa.ErrorHandling;
 
 namespace ESetIII.Classes.Controls

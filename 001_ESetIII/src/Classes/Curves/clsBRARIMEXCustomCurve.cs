@@ -5,7 +5,6 @@ using System.Security.Principal;
 using System.Windows.Forms;
 using System.IO;
 using System.Diagnostics;
-using VelriZa.DataBase;
 using VelriZa.ErrorHandling;
 using ESetIII.Classes.BaseClasses;
 
@@ -52,7 +51,7 @@ namespace ESetIII.Classes.Curves
 
                     // Both MVI control types share the "Model I" folder, and every other control
                     // uses "Model II".
-                    if (_typControlType == ControlTypes.SINGLE_PHASE_MVI || _typControlType == ControlTypes.THREE_PHASE_MVI)
+                    if (_typControlType == clsBRARIMEXBase.ControlTypes.SINGLE_PHASE_MVI || _typControlType == clsBRARIMEXBase.ControlTypes.THREE_PHASE_MVI)
                         strDirectory += "\\Model I\\" + this._strFilename;
                     else
                         strDirectory += "\\Model II\\" + this._strFilename;

@@ -4,7 +4,6 @@ using System.Security.Principal;
 using System.Windows.Forms;
 using System.IO;
 using System.Diagnostics;
-using VelriZa.DataBase;
 using VelriZa.ErrorHandling;
 using ESetIII.Classes.BaseClasses;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Windows.Forms;
-using VelriZa.DataBase;
 using VelriZa.ErrorHandling;
 using VelriZa.State;
 using ESetIII.Classes.Exceptions;
