@@ -676,7 +676,7 @@ namespace ESetIII.Classes.Controls
                 //
                 // Copies the settings - do not want to update user values
                 //
-                _clsUploadSettings = new ESetIII.Classes.BaseClasses.clsSettings(cls);
+                _clsUploadSettings = new ESetIII.Classes.clsSettings(cls);
 
                 //
                 // Save curve index selected
