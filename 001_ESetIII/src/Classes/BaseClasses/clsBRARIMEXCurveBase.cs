@@ -84,6 +84,9 @@ namespace ESetIII.Classes.BaseClasses
         /// <summary>Magic of a fuse/relay definition carried in Intel HEX.</summary>
         private const string HEX_CURVE_MAGIC = "CRV1";
 
+        /// <summary>Number format of the export (8 significant digits hide rounding noise).</summary>
+        private const string EXPORT_FORMAT = "G8";
+
         private const string TABLE_CURVE = "curve";
         private const string TABLE_POINT = "point";
 
@@ -1272,7 +1275,7 @@ namespace ESetIII.Classes.BaseClasses
                 objExport.YData = new string[aryPoints.Count];
                 for (int i = 0; i < aryPoints.Count; i++)
                 {
-                    objExport.CurrentData[i] = FormatNumber(((clsCurvePoint)aryPoints[i]).PercentMinTrip / 100.0 * dblMinTrip);
+                    objExport.CurrentData[i] = FormatNumber(((clsCurvePoint)aryPoints[i]).PercentMinTrip / 100.0 * dblMinTrip, EXPORT_FORMAT);
                     objExport.XData[i] = objData.XData[i].ToString(CultureInfo.InvariantCulture);
                     objExport.YData[i] = objData.YData[i].ToString(CultureInfo.InvariantCulture);
                 }
@@ -1287,8 +1290,8 @@ namespace ESetIII.Classes.BaseClasses
             objExport.TimeData = new string[aryPoints.Count];
             for (int i = 0; i < aryPoints.Count; i++)
             {
-                objExport.MinTripData[i] = FormatNumber(((clsCurvePoint)aryPoints[i]).PercentMinTrip);
-                objExport.TimeData[i] = FormatNumber(((clsCurvePoint)aryPoints[i]).Time);
+                objExport.MinTripData[i] = FormatNumber(((clsCurvePoint)aryPoints[i]).PercentMinTrip, EXPORT_FORMAT);
+                objExport.TimeData[i] = FormatNumber(((clsCurvePoint)aryPoints[i]).Time, EXPORT_FORMAT);
             }
 
             sb.Append(blnIsGround ? "Ground" : "Phase").Append(" curve\t").Append(_strName).Append("\r\n");
@@ -1355,11 +1358,11 @@ namespace ESetIII.Classes.BaseClasses
         }
 
         /// <summary>
-        /// Writes a number invariantly.
+        /// Writes a number invariantly, round-trip by default.
         /// </summary>
-        private static string FormatNumber(double dblValue)
+        private static string FormatNumber(double dblValue, string strFormat = "R")
         {
-            return dblValue.ToString("R", CultureInfo.InvariantCulture);
+            return dblValue.ToString(strFormat, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
