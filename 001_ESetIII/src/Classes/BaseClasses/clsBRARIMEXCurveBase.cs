@@ -78,9 +78,6 @@ namespace ESetIII.Classes.BaseClasses
         /// <summary>Fuse curves store the minimum trip 2.2 times higher (read back as raw / 2.2).</summary>
         private const double FUSE_MIN_TRIP_FACTOR = 2.2;
 
-        /// <summary>Highest percent of minimum trip a curve reaches (clsGrapher's limit).</summary>
-        private const double MAX_PERCENT = 10000;
-
         /// <summary>Magic of a fuse/relay definition carried in Intel HEX.</summary>
         private const string HEX_CURVE_MAGIC = "CRV1";
 
@@ -277,7 +274,6 @@ namespace ESetIII.Classes.BaseClasses
             }
             catch (Exception ex)
             {
-                LogMessage("SaveCurveData: could not save " + strPath + ": " + ex.Message);
                 clsEventLog.WriteError(ref _sfkState, ex, string.Empty);
                 clsErrorHandling.HandleErrors(ref _sfkState, ex, string.Empty);
             }
@@ -691,7 +687,6 @@ namespace ESetIII.Classes.BaseClasses
             }
             catch (Exception ex)
             {
-                LogMessage("ExportToExcel: could not write " + strDirectory + strFilename + ": " + ex.Message);
                 clsEventLog.WriteError(ref _sfkState, ex, string.Empty);
                 clsErrorHandling.HandleErrors(ref _sfkState, ex, string.Empty);
             }
