@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using System.Linq;
+using ESetIII.Classes;
+using ESetIII.Classes.BaseClasses;
+using ESetIII.Classes.Exceptions;
+using Xunit;
+
+namespace ESetIII.Tests.Model
+{
+    /// <summary>
+    /// User settings files (.st3, legacy .set) opened and saved through clsController and clsUserSettings.
+    /// </summary>
+    public class UserSettingsTests
+    {
+        [Fact]
+        public void St3SavedIsRememberedAndOpenedAgain()
+        {
+            string strStore = SettingsStoreTests.CopyShippedStore();
+            string strFile = Path.Combine(Path.GetDirectoryName(strStore), "job.st3");
+            clsController ctl = SettingsStoreTests.Load(strStore);
+            clsSettings cls = ctl.RetrieveUserSetting();
+            cls.CurveName = "R101";
+            cls.GFICurveName = "R101";
+            cls.MinimumTrip = "250";
+            cls.UploadGroundCurve = true;
+
+            Assert.True(ctl.SaveUserSettings(cls, strFile));
+
+            ctl = SettingsStoreTests.Load(strStore);
+            Assert.Equal(strFile, ctl.GetUserSettingFile());
+            clsSettings loaded = ctl.LoadUserSettings();
+            Assert.Equal((clsBRARIMEXBase.ControlTypes.THREE_PHASE_V2, "250", "1", "R101", 2, clsBRARIMEXCurveBase.CurveTypes.RELAY),
+                (loaded.ControlType, loaded.MinimumTrip, loaded.Multiplier, loaded.CurveName, loaded.CurveNumber, loaded.CurveType));
+            Assert.Equal(("1", "0", "R101", 2, clsBRARIMEXCurveBase.CurveTypes.RELAY, true),
+                (loaded.GFIMinimumTrip, loaded.GFITimeDelay, loaded.GFICurveName, loaded.GFICurveNumber, loaded.GFICurveType, loaded.UploadGroundCurve));
+        }
+
+        [Fact]
+        public void LegacySetIsOpenedAsThreePhaseV2WithTheModelsCurveNames()
+        {
+            string strStore = SettingsStoreTests.CopyShippedStore();
+            string strFile = Path.Combine(Path.GetDirectoryName(strStore), "old.set");
+            string[] arySegments = Enumerable.Repeat("00000000", 30).ToArray();
+            Func<byte[], string> hex = (b) => BitConverter.ToString(b).Replace("-", "");
+            arySegments[1] = hex(BitConverter.GetBytes(1));        // curve type 1 + 1 = RELAY
+            arySegments[2] = hex(BitConverter.GetBytes(100));      // min trip
+            arySegments[4] = hex(BitConverter.GetBytes(1.5f));     // multiplier
+            arySegments[11] = hex(BitConverter.GetBytes(2));       // curve number
+            arySegments[15] = "01000000";                          // upload ground curve
+            arySegments[17] = hex(BitConverter.GetBytes(5));       // ground min trip; ground curve type 0 + 1 = FUSE
+            arySegments[26] = hex(BitConverter.GetBytes(1));       // ground curve number
+            File.WriteAllLines(strFile, new[] { "[CURVES_SETTINGS]", "DATA=" + string.Concat(arySegments) });
+            clsController ctl = SettingsStoreTests.Load(strStore);
+
+            clsSettings cls = ctl.LoadUserSettings(strFile);
+
+            Assert.Equal((clsBRARIMEXBase.ControlTypes.THREE_PHASE_V2, "100", 1.5f.ToString(), "R101", clsBRARIMEXCurveBase.CurveTypes.RELAY),
+                (cls.ControlType, cls.MinimumTrip, cls.Multiplier, cls.CurveName, cls.CurveType));
+            Assert.Equal(("5", "K10", clsBRARIMEXCurveBase.CurveTypes.FUSE, true), (cls.GFIMinimumTrip, cls.GFICurveName, cls.GFICurveType, cls.UploadGroundCurve));
+            // A legacy file is not remembered.
+            Assert.Equal(string.Empty, ctl.GetUserSettingFile());
+        }
+
+        [Fact]
+        public void FileThatIsNoSettingsFileIsRefusedAndForgotten()
+        {
+            string strStore = SettingsStoreTests.CopyShippedStore();
+            string strFile = Path.Combine(Path.GetDirectoryName(strStore), "job.st3");
+            clsController ctl = SettingsStoreTests.Load(strStore);
+            clsSettings cls = ctl.RetrieveUserSetting();
+            cls.CurveName = "R101";
+            Assert.True(ctl.SaveUserSettings(cls, strFile));
+            File.WriteAllText(strFile, "<user_settings><control_type>three_phase_v2</control_type></user_settings>");
+
+            Assert.Throws<InvalidUserSettingsFileException>(() => ctl.LoadUserSettings(strFile));
+
+            // The remembered file is refused at the next start and the store forgets it.
+            ctl = SettingsStoreTests.Load(strStore);
+            Assert.Equal(strFile, ctl.GetUserSettingFile());
+            Assert.Null(ctl.LoadUserSettings());
+            Assert.Equal(string.Empty, SettingsStoreTests.Load(strStore).GetUserSettingFile());
+        }
+    }
+}
