@@ -659,7 +659,7 @@ namespace ESetIII.Classes.Controls
         /// Write Settings
         /// </summary>
         /// <param name="cls">Settings object that already has saved curve values selected</param>
-        public override void WriteCalibrationSettings(ESetIII.Classes.BaseClasses.clsSettings cls) {
+        public override void WriteCalibrationSettings(ESetIII.Classes.clsSettings cls) {
 
 
             clsLogging objLogging = clsLogging.Instance(ref _sfkState);
@@ -676,7 +676,7 @@ namespace ESetIII.Classes.Controls
                 //
                 // Copies the settings - do not want to update user values
                 //
-                _clsUploadSettings = new ESetIII.Classes.BaseClasses.clsSettings(cls);
+                _clsUploadSettings = new ESetIII.Classes.clsSettings(cls);
 
                 //
                 // Save curve index selected
