@@ -5,7 +5,7 @@ using System.Linq;
 using VelriZa.Barcode;
 using Xunit;
 
-namespace ESetIII.Tests.VelriZa
+namespace VelriZa.Tests
 {
     /// <summary>
     /// Barcode parsing (ProcessScan), content generation and the identifier look-ups.

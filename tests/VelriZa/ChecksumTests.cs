@@ -6,7 +6,7 @@ using VelriZa.CRC;
 using VelriZa.Encryption;
 using Xunit;
 
-namespace ESetIII.Tests.VelriZa
+namespace VelriZa.Tests
 {
     /// <summary>
     /// CRC-16 (CCITT and Modbus) against the standard check values, and AES text encryption.

@@ -10,7 +10,7 @@ using VelriZa.Logging;
 using VelriZa.State;
 using Xunit;
 
-namespace ESetIII.Tests.VelriZa
+namespace VelriZa.Tests
 {
     /// <summary>
     /// Exception details as text and as the XML error log, and the background file logger.

@@ -11,7 +11,7 @@ using VelriZa.Strings;
 using VelriZa.Validation;
 using Xunit;
 
-namespace ESetIII.Tests.VelriZa
+namespace VelriZa.Tests
 {
     /// <summary>
     /// Time-zone conversion and rounding, enum helpers, list conversion, string splitting and the
