@@ -15,33 +15,6 @@ namespace ESetIII
 {
     public partial class frmMain : System.Windows.Window, IView
     {
-        #region Private Fields 
-
-        private clsState _sfkState;
-        protected clsResources _clsResources;
-        private bool _blnCommunicating;
-        private CultureInfo _cicCultureInfo;
-        private STATE _steState;
-
-        private clsBRARIMEXBase.ControlTypes _typCurrent;
-        private IController _Controller;
-        private frmSetPassword _frmSetPassword;
-        private frmAmps _frmAmps;                       // Form to show Read Amps data
-        private frmAmpsWithGFI _frmAmpsWithGFI;         // Form to show Read Amps data with Ground Fault data for Three Phse V2 and V3
-        private clsControlSettings _setControlDefaultSettings;
-        private clsComboBoxData _clsMinTrip;
-        private clsSettings _clsSettings;
-        #endregion Private Fields 
-
-        #region Public Properties 
-
-        public clsComboBoxData clsMinTrip
-        {
-            get { return _clsMinTrip; }
-        }
-
-        #endregion Public Properties
-
         #region Private Methods 
 
         /// <summary>
