@@ -11,11 +11,7 @@ using System.IO.Ports;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
 using VelriZa;
-using VelriZa.Arguments;
-using VelriZa.Configuration;
 using VelriZa.ErrorHandling;
-using VelriZa.Serial;
-using VelriZa.Structures;
 using Xceed.Wpf.Toolkit;
 using static ESetIII.Classes.BaseClasses.clsBRARIMEXBase;
 
@@ -124,7 +120,7 @@ namespace ESetIII
 							HandleLayout();
 
 							// Link Settings
-							UpdateForm();
+							UpdateForm(true);
 
 							// Display the current settings
 							DisplaySettings();
@@ -163,7 +159,7 @@ namespace ESetIII
 							HandleLayout();
 
 							// Link Settings
-							UpdateForm();
+							UpdateForm(true);
 
 							// Display the current settings
 							DisplaySettings();
@@ -395,7 +391,7 @@ namespace ESetIII
 						}
 
 						// If we are, then relay any settings to it
-						SaveSettings(objSettings);
+						SaveSettings(objSettings, SettingsMode.ALL);
 
 						// See if we are loading other settings (communications typically)
 						DisplaySettings();
@@ -448,7 +444,7 @@ namespace ESetIII
 		protected void Form_Closing(object sender, CancelEventArgs e)
 		{
 			// See if we can close the file
-			if (CheckDirty() == true)
+			if (CheckDirty(false) == true)
 			{
                 // Stop communications
                 _Controller.StopCommunications();
@@ -587,7 +583,7 @@ namespace ESetIII
 					ClearDirty();
 
 					// Save the settings
-					SaveSettings(cls);
+					SaveSettings(cls, SettingsMode.ALL);
 
 					// Update the form
 					UpdateForm(false);
@@ -596,7 +592,7 @@ namespace ESetIII
 					_blnCommunicating = false;
 
 					// Handle the controls
-					HandleControls();
+					HandleControls(true);
 
 					// Display the settings
 					DisplaySettings();
@@ -674,7 +670,7 @@ namespace ESetIII
 						_blnCommunicating = false;
 
 						// Handle the controls
-						HandleControls();
+						HandleControls(true);
 
 						// Reset the state
 						ResetCommand();
@@ -710,7 +706,7 @@ namespace ESetIII
 					_blnCommunicating = false;
 
 					// Handle the controls
-					HandleControls();
+					HandleControls(true);
 
 					// Reset the state
 					ResetCommand();
@@ -762,7 +758,7 @@ namespace ESetIII
 					_blnCommunicating = false;
 
 					// Handle the controls
-					HandleControls();
+					HandleControls(true);
 				} else {
 					// Invoke
 					Dispatcher.Invoke(new dlgViewFaultData(DisplayFaultData), new object[] { clsData });
@@ -804,7 +800,7 @@ namespace ESetIII
 					_blnCommunicating = false;
 
 					// Handle the controls
-					HandleControls();
+					HandleControls(true);
 				} else {
 					// Invoke
 					Dispatcher.Invoke(new dlgViewFaultDataGrid(DisplayFaultDataGrid), new object[] { clsData });
@@ -867,7 +863,7 @@ namespace ESetIII
 							_blnCommunicating = false;
 
 							// Handle the controls
-							HandleControls();
+							HandleControls(true);
 
 							// Reset the state
 							ResetCommand();
@@ -888,7 +884,7 @@ namespace ESetIII
 							_blnCommunicating = false;
 
 							// Handle the controls
-							HandleControls();
+							HandleControls(true);
 
 							// Dispose of the firmware object
 							if (!(_clsFirmware == null)) {
@@ -929,7 +925,7 @@ namespace ESetIII
 					_blnCommunicating = false;
 
 					// Handle the controls
-					HandleControls();
+					HandleControls(true);
 				} else {
 					// Invoke
 					Dispatcher.Invoke(new dlgDisplayMessage(DisplayFirmwareVersion), new object[] { strFirmwareVersion });
@@ -953,7 +949,7 @@ namespace ESetIII
 					_blnCommunicating = false;
 
 					// Handle the controls
-					HandleControls();
+					HandleControls(true);
 				} else {
 					// Invoke
 					Dispatcher.Invoke(new dlgDisplayMessage(DisplayMessage), new object[] { strMessage });
@@ -1006,7 +1002,7 @@ namespace ESetIII
 					_blnCommunicating = false;
 
 					// Handle the controls
-					HandleControls();
+					HandleControls(true);
 				} else {
 					// Invoke
 					Dispatcher.Invoke(new dlgComplete(FirmwareUploadComplete), new object[] {  });

@@ -12,7 +12,6 @@ using System.Windows.Shapes;
 using System.Xml;
 using C1.WPF.FlexGrid;
 using VelriZa.ErrorHandling;
-using VelriZa.Patterns;
 using VelriZa.State;
 using ESetIII.Classes;
 using ESetIII.Classes.BaseClasses;

@@ -13,7 +13,6 @@ using VelriZa.State;
 using ESetIII.Classes;
 using ESetIII.Classes.BaseClasses;
 using ESetIII.Classes.Curves;
-using ESetIII.Controllers;
 using ESetIII;
 using ESetIII.Interfaces;
 using ErrorHandling = VelriZa.ErrorHandling;

@@ -9,7 +9,6 @@ using Gauges;
 using ESetIII.Classes;
 using ESetIII.Classes.BaseClasses;
 using VelriZa.ErrorHandling;
-using VelriZa.Common;
 using VelriZa.State;
 
 namespace ESetIII

@@ -8,7 +8,6 @@ using Gauges;
 using ESetIII.Classes;
 using ESetIII.Classes.BaseClasses;
 using VelriZa.ErrorHandling;
-using VelriZa.Common;
 using VelriZa.State;
 using C1.WPF.FlexGrid;
 

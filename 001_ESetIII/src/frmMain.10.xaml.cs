@@ -20,22 +20,12 @@ using System.Security.Principal;
 
 using Xceed.Wpf.Toolkit;
 
-using ESetIII.CustomEventArgs;
-using VelriZa.Firmware;
 using ESetIII.Interfaces;
 using ESetIII.Classes;
 using ESetIII.Classes.BaseClasses;
-using VelriZa.Resources;
-using VelriZa.Shell;
 using VelriZa.Logging;
-using VelriZa.Settings;
-using VelriZa.Application;
 using VelriZa.ErrorHandling;
-using VelriZa.Communications;
-using ESetIII.Classes.BaseClasses.ControllerBaseClasses;
-using ESetIII.Classes.BaseClasses.ControlTypeBaseClasses;
 
-using System.Windows.Interactivity;
 using System.Runtime.InteropServices.ComTypes;
 
 using MessageBox = System.Windows.MessageBox;

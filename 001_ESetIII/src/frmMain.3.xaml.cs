@@ -1,13 +1,11 @@
 using ESetIII.Classes;
 using ESetIII.Classes.BaseClasses;
-using ESetIII.Classes.IntermediateClasses;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Microsoft.Win32;
-using ESetIII.Classes.ThreePhase_V3;
 using System.Windows.Threading;
 
 namespace ESetIII
@@ -53,7 +51,7 @@ namespace ESetIII
                     case "mniHelp_Link":
                         {
                             // Opens the product website in the default browser.
-                            System.Diagnostics.Process.Start("http://www.product-site.example");
+                            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.product-site.example") { UseShellExecute = true });
                             break;
                         }
                     // Each control type case follows the same order: close the drop-down, flag the
@@ -426,9 +424,9 @@ namespace ESetIII
                             if (btnGroundTCC.IsChecked == true)
                             {
                                 // The block may only be lifted while the ground curve type is not
-                                // DISABLED and the form is in the UNCONNECTED state; any other
+                                // DISABLED and no device operation is under way (STATE_NONE); any other
                                 // case falls to the else branch and re-checks the box.
-                                if (_clsSettings.CurveType != Classes.BaseClasses.clsBRARIMEXCurveBase.CurveTypes.DISABLED && _steState == STATE.UNCONNECTED)
+                                if (_clsSettings.CurveType != Classes.BaseClasses.clsBRARIMEXCurveBase.CurveTypes.DISABLED && _steState == STATE.STATE_NONE)
                                 {
                                     btnGroundTCC.Foreground = Brushes.Black;
                                     optFuse.IsEnabled = true;

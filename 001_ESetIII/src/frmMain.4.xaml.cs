@@ -12,13 +12,10 @@ using ESetIII.Classes.BaseClasses;
 using ESetIII.Interfaces;
 using Microsoft.Win32.SafeHandles;
 using System.Runtime.ConstrainedExecution;
-using Microsoft.Samples;
 using System.Windows.Resources;
 using System.Windows.Markup;
 using System.Windows.Threading;
-using DotNetProjects.WpfToolkitEx.Toolkit;
 using System.Windows.Media.Effects;
-using C1.WPF.Excel;
 using VelriZa.ErrorHandling;
 using System.Threading;
 using System.Globalization;
@@ -34,6 +31,10 @@ namespace ESetIII
         #region Properties
 
         public bool Disposed { get { return _blnDisposed; } }
+        /// <summary>
+        /// The status the constructor left: anything but OK means the window must not be shown.
+        /// </summary>
+        public STATUS Status { get { return _stsStatus; } }
         public clsComboBoxData clsMinTrip { get { return _clsMinTrip; } }
         public clsComboBoxData clsIRMinTrip { get { return _clsIRMinTrip; } }
         public clsComboBoxData clsIRActiveTime { get { return _clsIRActiveTime; } }

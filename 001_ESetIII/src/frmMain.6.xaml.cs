@@ -4,12 +4,8 @@ using System.Windows.Controls;
 using Microsoft.VisualBasic;
 using System.Windows.Forms;
 using System.Globalization;
-using VelriZa.Utilities;
-using VelriZa.UI;
 using VelriZa.ErrorHandling;
 using VelriZa.State;
-using VelriZa.Data;
-using VelriZa.AssemblyHandling;
 using ESetIII.Interfaces;
 using ESetIII.Classes.Curves;
 

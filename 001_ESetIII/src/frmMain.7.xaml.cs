@@ -1,6 +1,4 @@
-using C1.WPF;
 using C1.WPF.FlexGrid;
-using DotNetProjects;
 using ESetIII.Classes;
 using ESetIII.Classes.BaseClasses;
 using ESetIII.Classes.Curves;
@@ -22,15 +20,10 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using VelriZa.DataStructures;
 using VelriZa.ErrorHandling;
-using VelriZa.GeneralMethods;
 using static ESetIII.Classes.BaseClasses.clsBRARIMEXBase;
 using static ESetIII.Classes.BaseClasses.clsBRARIMEXCurveBase;
 using static ESetIII.Classes.clsController;
-using static ESetIII.Classes.clsFlagSettings;
-using static ESetIII.Classes.Curves.clsBRARIMEXFittedCurve;
-using Galnetix;
 
 namespace ESetIII
 {

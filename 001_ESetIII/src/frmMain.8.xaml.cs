@@ -10,21 +10,14 @@ using System.Windows.Controls;
 using ESetIII.Interfaces;
 using ESetIII.Classes;
 using ESetIII.Classes.BaseClasses;
-using ESetIII.Classes.Devices;
 using ESetIII.Classes.Exceptions;
-using ESetIII.Classes.Extensions;
 
 using VelriZa.ErrorHandling;
-using VelriZa.Extensions;
-using VelriZa.Shared;
-using VelriZa.Shared.Resources;
 
-using ESetIII.Style;
 using System.IO.Ports;
 using Microsoft.Win32;
 using System.Configuration;
 using C1.WPF.FlexGrid;
-using C1.WPF.FlexGrid.Cells;
 using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
 

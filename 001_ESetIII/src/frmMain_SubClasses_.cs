@@ -7,19 +7,11 @@ using System.Xml.Schema;
 
 
 using Gauges;
-using C1.WPF;
-using C1.C1Excel;
 using WPF = System.Windows.Controls;
 
 using ESetIII.Classes;
-using ESetIII.Classes.ControlFiles;
-using ESetIII.Classes.DataFiles;
-using ESetIII.Classes.FileTypes;
 using ESetIII.Classes.BaseClasses;
-using VelriZa.ExceptionHandling;
-using ESetIII.Classes.NewControlFiles;
 
-using Console = ESetIII.Classes.clsConsole;
 
 
 namespace ESetIII

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using VelriZa.State;
 using VelriZa.ErrorHandling;
-using VelriZa.CommonClasses;
 using ESetIII.Interfaces;
 using ESetIII.Classes;
 using ESetIII.Classes.BaseClasses;
