@@ -116,8 +116,6 @@ namespace ESetIII.Classes.BaseClasses
         private ArrayList _aryCurvePoints = new ArrayList();
         private List<string> _lstUploadData = new List<string>();
         private List<string> _lstGroundUploadData = new List<string>();
-        private int _intTotalCurveBytes = 0;
-        private int _intTotalGroundCurveBytes = 0;
         private bool _blnLoaded = false;
         private bool _blnDisposed = false;
 
@@ -221,13 +219,13 @@ namespace ESetIII.Classes.BaseClasses
         /// <summary>The bytes of all loaded phase upload lines.</summary>
         public int TotalCurveBytes
         {
-            get { return _intTotalCurveBytes; }
+            get { return CountBytes(_lstUploadData); }
         }
 
         /// <summary>The bytes of all loaded ground upload lines.</summary>
         public int TotalGroundCurveBytes
         {
-            get { return _intTotalGroundCurveBytes; }
+            get { return CountBytes(_lstGroundUploadData); }
         }
 
         #endregion
@@ -305,11 +303,12 @@ namespace ESetIII.Classes.BaseClasses
                 if (!_blnLoaded)
                     LoadCurveData();
 
+                // The editor stores these in the current culture; the controls parse them invariantly.
                 cls = new clsSettings();
-                cls.MinimumTrip = MinTrip;
-                cls.Adder = Adder;
-                cls.Multiplier = Multiplier;
-                cls.MinimumResponseTime = MinRspTime;
+                cls.MinimumTrip = FormatNumber(ParseNumber(MinTrip, 30));
+                cls.Adder = FormatNumber(ParseNumber(Adder, 0));
+                cls.Multiplier = FormatNumber(ParseNumber(Multiplier, 1));
+                cls.MinimumResponseTime = FormatNumber(ParseNumber(MinRspTime, 0));
                 cls.CurveName = _strName;
                 cls.CurveNumber = Number;
                 cls.CurveType = _ctpCurveType;
@@ -338,10 +337,10 @@ namespace ESetIII.Classes.BaseClasses
                 if (!_blnLoaded)
                     LoadCurveData();
 
-                if (!string.IsNullOrEmpty(cls.MinimumTrip)) MinTrip = cls.MinimumTrip;
-                if (!string.IsNullOrEmpty(cls.Adder)) Adder = cls.Adder;
-                if (!string.IsNullOrEmpty(cls.Multiplier)) Multiplier = cls.Multiplier;
-                if (!string.IsNullOrEmpty(cls.MinimumResponseTime)) MinRspTime = cls.MinimumResponseTime;
+                MinTrip = Pick(cls.MinimumTrip, MinTrip);
+                Adder = Pick(cls.Adder, Adder);
+                Multiplier = Pick(cls.Multiplier, Multiplier);
+                MinRspTime = Pick(cls.MinimumResponseTime, MinRspTime);
 
                 blnRetVal = true;
             }
@@ -595,6 +594,7 @@ namespace ESetIII.Classes.BaseClasses
         public bool CopyCurveData(clsBRARIMEXCurveBase cls)
         {
             bool blnRetVal = false;
+            ArrayList aryPoints = null;
 
             try
             {
@@ -613,8 +613,9 @@ namespace ESetIII.Classes.BaseClasses
                 Adder = cls.Adder;
                 Multiplier = cls.Multiplier;
                 MinRspTime = cls.MinRspTime;
+                aryPoints = cls.CurvePoints;
                 _aryCurvePoints = new ArrayList();
-                foreach (clsCurvePoint pnt in cls.CurvePoints)
+                foreach (clsCurvePoint pnt in aryPoints)
                     _aryCurvePoints.Add(new clsCurvePoint { Number = pnt.Number, PercentMinTrip = pnt.PercentMinTrip, Time = pnt.Time });
                 _blnLoaded = cls._blnLoaded;
                 LastGeneratedData = null;
@@ -713,9 +714,7 @@ namespace ESetIII.Classes.BaseClasses
         {
             if (!_blnDisposed)
             {
-                ClearUploadData();
-                _aryCurvePoints = new ArrayList();
-                LastGeneratedData = null;
+                ClearCurveData();
                 _sfkState = null;
 
                 _blnDisposed = true;
@@ -804,7 +803,7 @@ namespace ESetIII.Classes.BaseClasses
             byte[] bytBlock = null;
             ArrayList aryPoints = null;
             int intCount = 0;
-            float sngMinTrip = 0;
+            double dblMinTrip = 0;
 
             try
             {
@@ -833,8 +832,8 @@ namespace ESetIII.Classes.BaseClasses
                     });
                 }
 
-                sngMinTrip = (float)ReadSingle(bytBlock, 5);
-                SetCurveData(aryPoints, sngMinTrip == 0 ? null : FormatNumber(sngMinTrip), FormatNumber(ReadSingle(bytBlock, 9)),
+                dblMinTrip = ReadSingle(bytBlock, 5);
+                SetCurveData(aryPoints, dblMinTrip == 0 ? null : FormatNumber(dblMinTrip), FormatNumber(ReadSingle(bytBlock, 9)),
                     FormatNumber(ReadSingle(bytBlock, 13)), FormatNumber(ReadSingle(bytBlock, 17)));
 
                 blnRetVal = true;
@@ -866,12 +865,12 @@ namespace ESetIII.Classes.BaseClasses
         /// </summary>
         private string GetCustomCurvesDirectory()
         {
-            string strDirectory = ConfigurationManager.AppSettings["customCurvesDirectory"];
+            string strDirectory = ConfigurationManager.AppSettings[clsDefinitions.REGISTRY_CUSTOM_CURVES_DIR];
 
-            if (strDirectory.Contains("~"))
+            if (strDirectory.Contains(clsDefinitions.REGISTRY_TILDE))
                 strDirectory = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + strDirectory.Substring(1, strDirectory.Length - 1);
 
-            if (_typControlType == clsBRARIMEXBase.ControlTypes.SINGLE_PHASE_MVI || _typControlType == clsBRARIMEXBase.ControlTypes.THREE_PHASE_MVI)
+            if (IsMviControl())
                 return strDirectory + "\\Model I\\";
 
             return strDirectory + "\\Model II\\";
@@ -1158,7 +1157,6 @@ namespace ESetIII.Classes.BaseClasses
         {
             bool blnRetVal = false;
             List<string> lstLines = blnGround ? _lstGroundUploadData : _lstUploadData;
-            int intTotal = 0;
             int intAddress = 0;
             byte bytType = 0;
             byte[] bytData = null;
@@ -1168,7 +1166,6 @@ namespace ESetIII.Classes.BaseClasses
             try
             {
                 lstLines.Clear();
-                SetTotal(blnGround, 0);
 
                 if (string.IsNullOrEmpty(strFilename) || !File.Exists(strFilename))
                 {
@@ -1199,16 +1196,13 @@ namespace ESetIII.Classes.BaseClasses
                         blnCurveTypeRecFound = true;
 
                     lstLines.Add("3A" + strLine.Substring(1).ToUpperInvariant());
-                    intTotal += lstLines[lstLines.Count - 1].Length / 2;
                 }
 
-                SetTotal(blnGround, intTotal);
                 blnRetVal = true;
             }
             catch (Exception ex)
             {
                 lstLines.Clear();
-                SetTotal(blnGround, 0);
                 clsEventLog.WriteError(ref _sfkState, ex, string.Empty);
                 clsErrorHandling.HandleErrors(ref _sfkState, ex, string.Empty);
             }
@@ -1217,25 +1211,25 @@ namespace ESetIII.Classes.BaseClasses
         }
 
         /// <summary>
-        /// Sets the phase or ground byte total.
+        /// The bytes of upload lines as the controls count them: half the hex length of each.
         /// </summary>
-        private void SetTotal(bool blnGround, int intTotal)
+        private static int CountBytes(List<string> lstLines)
         {
-            if (blnGround)
-                _intTotalGroundCurveBytes = intTotal;
-            else
-                _intTotalCurveBytes = intTotal;
+            int intTotal = 0;
+
+            foreach (string strLine in lstLines)
+                intTotal += strLine.Length / 2;
+
+            return intTotal;
         }
 
         /// <summary>
-        /// Drops both upload line lists and their totals.
+        /// Drops both upload line lists.
         /// </summary>
         private void ClearUploadData()
         {
             _lstUploadData = new List<string>();
             _lstGroundUploadData = new List<string>();
-            _intTotalCurveBytes = 0;
-            _intTotalGroundCurveBytes = 0;
         }
 
         /// <summary>
