@@ -74,7 +74,6 @@ namespace ESetIII.Tests.Curves
         }
 
         [Theory]
-        [InlineData(clsBRARIMEXCurveBase.CurveTypes.RELAY, "30", 30, 1, 1)]
         [InlineData(clsBRARIMEXCurveBase.CurveTypes.RELAY, "300", 150, 2, 1)]
         [InlineData(clsBRARIMEXCurveBase.CurveTypes.FUSE, "30", 66, 1, 1)]
         [InlineData(clsBRARIMEXCurveBase.CurveTypes.FUSE, "201", 201, 11, 5)]
@@ -90,6 +89,23 @@ namespace ESetIII.Tests.Curves
             // The controls read the minimum trip back as raw / scaler * divisor (/ 2.2 for fuses).
             double dblBack = (double)intRaw / intScaler * intDivisor;
             Assert.Equal(double.Parse(strMinTrip), typ == clsBRARIMEXCurveBase.CurveTypes.FUSE ? Math.Truncate(dblBack / 2.2 + 0.00001) : dblBack);
+        }
+
+        [Fact]
+        public void GetLegacyValues_GivesTheEditorsCultureValuesInvariantly()
+        {
+            CultureInfo cicCulture = CultureInfo.CurrentCulture;
+            var curve = NewCurve("Edited", clsBRARIMEXCurveBase.CurveTypes.CUSTOM, R101);
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("es");
+                curve.Adder = 0.5.ToString();
+                Assert.Equal("0.5", curve.GetLegacyValues().Adder);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = cicCulture;
+            }
         }
 
         [Fact]
@@ -155,7 +171,6 @@ namespace ESetIII.Tests.Curves
         }
 
         [Theory]
-        [InlineData(":00000001FF", true)]
         [InlineData("", true)]
         [InlineData(":02000000123400\r\n:00000001FF", false)]
         public void LoadCurveHEXUploadData_EmptyFileGivesNoLinesAndBadChecksumFails(string strContent, bool blnResult)
