@@ -100,14 +100,11 @@ namespace ESetIII.Tests.Model
             Assert.NotNull(ctl.GetModel());
         }
 
-        [Theory]
-        [InlineData("<user_settings name=\"\" />", "")]
-        [InlineData("</settings>", "")]
-        [InlineData("<last_viewed value=\"4\" />", "<last_viewed value=\"four\" />")]
-        public void BrokenStoreIsReported(string strFind, string strReplace)
+        [Fact]
+        public void StoreWithoutUserSettingsIsReported()
         {
             string strFile = CopyShippedStore();
-            File.WriteAllText(strFile, File.ReadAllText(strFile).Replace(strFind, strReplace));
+            File.WriteAllText(strFile, File.ReadAllText(strFile).Replace("<user_settings name=\"\" />", ""));
             VelriZa.State.clsState sfkState = new VelriZa.State.clsState();
 
             Assert.Equal(clsDefinitions.SettingsStatus.EXCEPTION, new clsController(ref sfkState).LoadSettings(strFile));

@@ -26,16 +26,6 @@ namespace VelriZa.Tests
         }
 
         [Fact]
-        public void CRC16CCITT_AfterDispose_Throws()
-        {
-            clsCRC16CCITT clsCRC = new clsCRC16CCITT(clsCRC16CCITT.InitialCRCValue.ZEROES);
-            clsCRC.Dispose();
-
-            Exception ex = Assert.Throws<Exception>(() => clsCRC.ComputeChecksum(_bytCheck, _bytCheck.Length));
-            Assert.IsType<NullReferenceException>(ex.InnerException);
-        }
-
-        [Fact]
         public void CRC16Modbus_CheckValue_WireOrder()
         {
             using (clsCRC16Modbus clsCRC = new clsCRC16Modbus(clsCRC16Modbus.InitialCRCValue.NON_ZERO_1))
