@@ -6,12 +6,12 @@ using VelriZa.State;
 namespace ESetIII
 {
 	/// <summary>
-	/// The About window: the product name and the version the program was started with.
+	/// The About window: the product name and the version the program was started with. Its OK
+	/// button is the window's cancel button, so a click, Enter or Escape closes it.
 	/// </summary>
 	public partial class frmAbout : System.Windows.Window, IDisposable
 	{
 		private clsState _sfkState;
-		private bool _blnDisposed = false;
 
 		/// <summary>
 		/// The state gives the version; no resources or owner are passed, so the main window is
@@ -29,7 +29,6 @@ namespace ESetIII
 					this.Owner = Application.Current.MainWindow;
 				}
 				this.lblVersion.Content = "Version " + _sfkState.Version;
-				this.btnOK.Click += Button_Click;
 			}
 			catch (Exception e)
 			{
@@ -39,23 +38,10 @@ namespace ESetIII
 		}
 
 		/// <summary>
-		/// OK closes the window.
-		/// </summary>
-		private void Button_Click(object sender, RoutedEventArgs e)
-		{
-			this.DialogResult = true;
-		}
-
-		/// <summary>
-		/// Unhooks the button; safe to call more than once.
+		/// Called by the main window after the dialog closes; the window holds nothing to release.
 		/// </summary>
 		public void Dispose()
 		{
-			if (!_blnDisposed)
-			{
-				this.btnOK.Click -= Button_Click;
-				_blnDisposed = true;
-			}
 		}
 	}
 }
