@@ -32,6 +32,7 @@ namespace C1.WPF.FlexGrid
         private readonly Grid _grdCells = new Grid { Background = Brushes.White };
         private readonly RowDefinition _rdfHeader = new RowDefinition { Height = GridLength.Auto };
         private readonly List<Border> _lstRowBacks = new List<Border>();
+        private readonly List<Border> _lstHeaders = new List<Border>();
         private List<object> _lstItems = new List<object>();
         private IEnumerable _enmItemsSource;
         private CellFactory _clsCellFactory = new CellFactory();
@@ -136,6 +137,7 @@ namespace C1.WPF.FlexGrid
             _grdCells.ColumnDefinitions.Clear();
             _grdCells.RowDefinitions.Clear();
             _lstRowBacks.Clear();
+            _lstHeaders.Clear();
             _grdCells.RowDefinitions.Add(_rdfHeader);
 
             for (int intCol = 0; intCol < Columns.Count; intCol++)
@@ -146,6 +148,7 @@ namespace C1.WPF.FlexGrid
                     Border bdrHeader = new Border { Background = Brushes.WhiteSmoke, BorderBrush = Brushes.LightGray, BorderThickness = new Thickness(0, 0, 1, 0) };
                     Grid.SetColumn(bdrHeader, intCol);
                     _grdCells.Children.Add(bdrHeader);
+                    _lstHeaders.Add(bdrHeader);
                     _clsCellFactory.CreateColumnHeaderContent(this, bdrHeader, new CellRange(intCol));
                 }
             }
@@ -169,6 +172,14 @@ namespace C1.WPF.FlexGrid
                 }
             }
             ShowSelection();
+        }
+
+        /// <summary>Makes the header cell of one column again, after its Header changed.</summary>
+        internal void RefreshHeader(Column colColumn)
+        {
+            int intCol = Columns.IndexOf(colColumn);
+            if (intCol >= 0 && intCol < _lstHeaders.Count)
+                _clsCellFactory.CreateColumnHeaderContent(this, _lstHeaders[intCol], new CellRange(intCol));
         }
 
         /// <summary>Selects the row under the mouse.</summary>

@@ -22,7 +22,7 @@ namespace C1.WPF.FlexGrid
         /// <summary>True if the header text wraps to the column's width.</summary>
         public bool HeaderTextWrapping { get; set; }
 
-        /// <summary>Header text; setting it rebuilds the grid's headers.</summary>
+        /// <summary>Header text; setting it makes the column's header cell again.</summary>
         public string Header
         {
             get { return _strHeader; }
@@ -30,7 +30,7 @@ namespace C1.WPF.FlexGrid
             {
                 _strHeader = value;
                 if (Owner != null)
-                    Owner.Refresh();
+                    Owner.RefreshHeader(this);
             }
         }
     }
