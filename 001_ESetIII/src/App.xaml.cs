@@ -67,11 +67,13 @@ namespace ESetIII
 				_clsController = new clsController(ref _sfkState);
 				objMain = new frmMain(ref _sfkState, _clsController);
 
-				// The constructor never throws; EXIT means the settings could not be loaded.
+				// The constructor reports its own failures (config file missing, settings store not
+				// loaded, any exception) and returns with EXIT. The process ends here: Shutdown would
+				// close the never-loaded window, and its Closing handler needs a loaded window.
 				if (objMain.Status == frmMain.STATUS.EXIT)
 				{
 					_clsController.Dispose();
-					this.Shutdown(1);
+					Environment.Exit(1);
 				}
 				else
 				{
