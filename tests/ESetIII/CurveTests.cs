@@ -170,6 +170,15 @@ namespace ESetIII.Tests.Curves
             Assert.Equal(("", 0), (curve.GetUploadCurveData(0), curve.TotalCurveBytes));
         }
 
+        [Fact]
+        public void CreateUploadCurveFile_UnreadableValueGivesNoFile()
+        {
+            var curve = NewCurve("R101", clsBRARIMEXCurveBase.CurveTypes.RELAY, R101);
+            curve.Multiplier = "abc";
+
+            Assert.Equal("", curve.CreateUploadCurveFile(true));
+        }
+
         [Theory]
         [InlineData("", true)]
         [InlineData(":02000000123400\r\n:00000001FF", false)]

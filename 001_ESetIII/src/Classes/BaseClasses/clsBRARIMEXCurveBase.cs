@@ -453,7 +453,7 @@ namespace ESetIII.Classes.BaseClasses
         /// <returns>The full path of the file, empty on failure.</returns>
         public string CreateUploadCurveFile(bool blnUseCurve)
         {
-            return CreateUploadFile(GeneratePoints(blnUseCurve, true), false, true, PHASE_TABLE_ADDR);
+            return CreateUploadFile(() => GeneratePoints(blnUseCurve, true), false, true, PHASE_TABLE_ADDR);
         }
 
         /// <summary>
@@ -462,7 +462,7 @@ namespace ESetIII.Classes.BaseClasses
         /// <returns>The full path of the file, empty on failure.</returns>
         public string CreateUploadCurveFileType3()
         {
-            return CreateUploadFile(GeneratePoints(true, true), false, true, PHASE_TABLE_ADDR_TYPE3);
+            return CreateUploadFile(() => GeneratePoints(true, true), false, true, PHASE_TABLE_ADDR_TYPE3);
         }
 
         /// <summary>
@@ -473,7 +473,7 @@ namespace ESetIII.Classes.BaseClasses
         /// <returns>The full path of the file, empty on failure.</returns>
         public string CreateUploadGrndCurveFile(bool blnNewModel, bool blnUseCurve)
         {
-            return CreateUploadFile(GeneratePoints(blnUseCurve, blnNewModel), true, blnNewModel, GROUND_TABLE_ADDR);
+            return CreateUploadFile(() => GeneratePoints(blnUseCurve, blnNewModel), true, blnNewModel, GROUND_TABLE_ADDR);
         }
 
         /// <summary>
@@ -482,7 +482,7 @@ namespace ESetIII.Classes.BaseClasses
         /// <returns>The full path of the file, empty on failure.</returns>
         public string CreateUploadGrndCurveFileType3()
         {
-            return CreateUploadFile(GeneratePoints(true, true), true, true, GROUND_TABLE_ADDR_TYPE3);
+            return CreateUploadFile(() => GeneratePoints(true, true), true, true, GROUND_TABLE_ADDR_TYPE3);
         }
 
         /// <summary>
@@ -520,7 +520,7 @@ namespace ESetIII.Classes.BaseClasses
                         aryPhasePoints, blnUseCurve, dblMultiplier, dblAdder, 1, 0);
                 }
 
-                strRetVal = CreateUploadFile(aryPoints, true, true, GROUND_TABLE_ADDR);
+                strRetVal = CreateUploadFile(() => aryPoints, true, true, GROUND_TABLE_ADDR);
             }
             catch (Exception ex)
             {
@@ -945,11 +945,12 @@ namespace ESetIII.Classes.BaseClasses
 
         /// <summary>
         /// Builds the device table from generated points and writes it as an Intel-HEX file in the
-        /// temp folder. The points become LastGeneratedData.
+        /// temp folder. The points are generated inside the error handling and become LastGeneratedData.
         /// </summary>
         /// <returns>The full path of the file, empty on failure.</returns>
-        private string CreateUploadFile(ArrayList aryPoints, bool blnGround, bool blnNewModel, int intAddress)
+        private string CreateUploadFile(Func<ArrayList> fncPoints, bool blnGround, bool blnNewModel, int intAddress)
         {
+            ArrayList aryPoints = null;
             string strPath = string.Empty;
             clsCurveData objData = null;
             byte[] bytTable = null;
@@ -959,6 +960,7 @@ namespace ESetIII.Classes.BaseClasses
 
             try
             {
+                aryPoints = fncPoints();
                 if (aryPoints == null || aryPoints.Count < 2)
                 {
                     LogMessage("CreateUploadFile: curve " + _strName + " has fewer than two points");
