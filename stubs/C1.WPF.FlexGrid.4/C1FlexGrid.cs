@@ -6,24 +6,22 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 
 namespace C1.WPF.FlexGrid
 {
-    /// <summary>What a click selects: nothing, or the whole row.</summary>
-    public enum SelectionMode { None, Row }
+    /// <summary>What a click selects: the whole row.</summary>
+    public enum SelectionMode { Row }
 
-    /// <summary>Whether the column header row is shown.</summary>
-    public enum HeadersVisibility { None, Column }
+    /// <summary>Which headers are shown: the column header row.</summary>
+    public enum HeadersVisibility { Column }
 
     /// <summary>
     /// Lists the items of ItemsSource one per row, a cell per Column (text from the column's Binding).
-    /// A click selects a row (SelectionMode Row); each change of SelectedIndex raises SelectionChanged.
+    /// A click selects a row; each change of SelectedIndex raises SelectionChanged.
     /// Cells are display-only.
     /// </summary>
     public class C1FlexGrid : ContentControl
@@ -34,9 +32,7 @@ namespace C1.WPF.FlexGrid
         private readonly List<Border> _lstRowBacks = new List<Border>();
         private readonly List<Border> _lstHeaders = new List<Border>();
         private List<object> _lstItems = new List<object>();
-        private IEnumerable _enmItemsSource;
         private CellFactory _clsCellFactory = new CellFactory();
-        private HeadersVisibility _enmHeadersVisibility = HeadersVisibility.Column;
         private int _intSelectedIndex = -1;
         #endregion
 
@@ -46,8 +42,6 @@ namespace C1.WPF.FlexGrid
             Columns = new ObservableCollection<Column>();
             Columns.CollectionChanged += (sender, e) => { foreach (Column colColumn in Columns) colColumn.Owner = this; Refresh(); };
             ColumnHeaders = new HeaderPanel(_rdfHeader);
-            AutoGenerateColumns = true;
-            SelectionMode = SelectionMode.Row;
             _grdCells.MouseLeftButtonDown += Cells_MouseLeftButtonDown;
             Content = new Border
             {
@@ -65,41 +59,28 @@ namespace C1.WPF.FlexGrid
         public ObservableCollection<Column> Columns { get; }
         /// <summary>The column header area.</summary>
         public HeaderPanel ColumnHeaders { get; }
-        /// <summary>True to make a column per public property of the first item when ItemsSource is set and there are no columns.</summary>
-        public bool AutoGenerateColumns { get; set; }
+        /// <summary>Kept for the callers; the columns are those in Columns.</summary>
+        public bool AutoGenerateColumns { set { } }
         /// <summary>Kept for the callers; cells cannot be edited whatever its value.</summary>
-        public bool IsReadOnly { get; set; }
-        /// <summary>What a click selects.</summary>
-        public SelectionMode SelectionMode { get; set; }
-
-        /// <summary>Whether the column header row is shown.</summary>
-        public HeadersVisibility HeadersVisibility
-        {
-            get { return _enmHeadersVisibility; }
-            set { _enmHeadersVisibility = value; Refresh(); }
-        }
+        public bool IsReadOnly { set { } }
+        /// <summary>Kept for the callers; a click selects the row.</summary>
+        public SelectionMode SelectionMode { set { } }
+        /// <summary>Kept for the callers; the column header row is shown.</summary>
+        public HeadersVisibility HeadersVisibility { set { } }
 
         /// <summary>Makes the column header content.</summary>
         public CellFactory CellFactory
         {
-            get { return _clsCellFactory; }
             set { _clsCellFactory = value ?? new CellFactory(); Refresh(); }
         }
 
         /// <summary>The items listed, one per row (read when set); setting it clears the selection.</summary>
         public IEnumerable ItemsSource
         {
-            get { return _enmItemsSource; }
             set
             {
                 SelectedIndex = -1;
-                _enmItemsSource = value;
                 _lstItems = value == null ? new List<object>() : value.Cast<object>().ToList();
-                if (AutoGenerateColumns && Columns.Count == 0 && _lstItems.Count > 0)
-                {
-                    foreach (PropertyInfo prpProperty in _lstItems[0].GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
-                        Columns.Add(new Column { Binding = new Binding(prpProperty.Name), Header = prpProperty.Name });
-                }
                 Refresh();
             }
         }
@@ -107,7 +88,6 @@ namespace C1.WPF.FlexGrid
         /// <summary>Index of the selected row, -1 for none; an index outside the rows clears the selection.</summary>
         public int SelectedIndex
         {
-            get { return _intSelectedIndex; }
             set
             {
                 int intIndex = value >= 0 && value < _lstItems.Count ? value : -1;
@@ -143,14 +123,11 @@ namespace C1.WPF.FlexGrid
             for (int intCol = 0; intCol < Columns.Count; intCol++)
             {
                 _grdCells.ColumnDefinitions.Add(new ColumnDefinition { Width = Columns[intCol].Width });
-                if (_enmHeadersVisibility == HeadersVisibility.Column)
-                {
-                    Border bdrHeader = new Border { Background = Brushes.WhiteSmoke, BorderBrush = Brushes.LightGray, BorderThickness = new Thickness(0, 0, 1, 0) };
-                    Grid.SetColumn(bdrHeader, intCol);
-                    _grdCells.Children.Add(bdrHeader);
-                    _lstHeaders.Add(bdrHeader);
-                    _clsCellFactory.CreateColumnHeaderContent(this, bdrHeader, new CellRange(intCol));
-                }
+                Border bdrHeader = new Border { Background = Brushes.WhiteSmoke, BorderBrush = Brushes.LightGray, BorderThickness = new Thickness(0, 0, 1, 0) };
+                Grid.SetColumn(bdrHeader, intCol);
+                _grdCells.Children.Add(bdrHeader);
+                _lstHeaders.Add(bdrHeader);
+                _clsCellFactory.CreateColumnHeaderContent(this, bdrHeader, new CellRange(intCol));
             }
 
             for (int intRow = 0; intRow < _lstItems.Count; intRow++)
@@ -185,8 +162,6 @@ namespace C1.WPF.FlexGrid
         /// <summary>Selects the row under the mouse.</summary>
         private void Cells_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (SelectionMode != SelectionMode.Row)
-                return;
             double dblY = e.GetPosition(_grdCells).Y;
             for (int intRow = 0; intRow < _grdCells.RowDefinitions.Count; intRow++)
             {

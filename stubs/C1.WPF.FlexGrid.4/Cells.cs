@@ -84,6 +84,6 @@ namespace C1.WPF.FlexGrid
         internal HeaderRow(RowDefinition rdfRow) { _rdfRow = rdfRow; }
 
         /// <summary>Height of the row in pixels.</summary>
-        public double Height { get { return _rdfRow.ActualHeight; } set { _rdfRow.Height = new GridLength(value); } }
+        public double Height { set { _rdfRow.Height = new GridLength(value); } }
     }
 }

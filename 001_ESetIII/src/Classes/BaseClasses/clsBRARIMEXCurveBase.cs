@@ -44,7 +44,7 @@ namespace ESetIII.Classes.BaseClasses
 
         // ---------------------------------------------------------------------------------------
         // Curve-table layout. The firmware's table layout is not known from the program; these
-        // values are a provisional choice (spec curves.md §8), unverified against the firmware,
+        // values are a provisional choice, unverified against the firmware,
         // and kept in this one place. Each table is four 256-byte blocks in program memory:
         // TimeMS, TimeLS, CurrentMS, CurrentLS (1024 bytes, 64 records of 16 data bytes).
         // ---------------------------------------------------------------------------------------
@@ -251,12 +251,6 @@ namespace ESetIII.Classes.BaseClasses
 
             try
             {
-                // The file is always XML, so the name must take the XML branch when loaded again.
-                if (_strFilename == string.Empty)
-                    _strFilename = _strName + ".crv";
-                else if (!_strFilename.ToLower().EndsWith(".crv"))
-                    _strFilename = Path.ChangeExtension(_strFilename, ".crv");
-
                 strPath = GetCustomCurvesDirectory() + _strFilename;
 
                 strDirectory = Path.GetDirectoryName(strPath);
@@ -309,10 +303,6 @@ namespace ESetIII.Classes.BaseClasses
                 cls.Adder = FormatNumber(ParseNumber(Adder, 0));
                 cls.Multiplier = FormatNumber(ParseNumber(Multiplier, 1));
                 cls.MinimumResponseTime = FormatNumber(ParseNumber(MinRspTime, 0));
-                cls.CurveName = _strName;
-                cls.CurveNumber = Number;
-                cls.CurveType = _ctpCurveType;
-                cls.ControlType = _typControlType;
             }
             catch (Exception ex)
             {

@@ -7,22 +7,6 @@ namespace ESetIII.Classes.BaseClasses
     /// </summary>
     public class clsPortSettings
     {
-        #region Constructors
-
-        /// <summary>
-        /// The settings a new port starts with: COM1, 9600 baud, 8 data bits, one stop bit, no parity.
-        /// </summary>
-        public clsPortSettings()
-        {
-            Port = "COM1";
-            BaudRate = 9600;
-            DataBits = 8;
-            StopBits = StopBits.One;
-            Parity = Parity.None;
-        }
-
-        #endregion
-
         #region Public Properties
 
         /// <summary>
