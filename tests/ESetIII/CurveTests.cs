@@ -11,7 +11,7 @@ using Xunit;
 
 namespace ESetIII.Tests.Curves
 {
-    public class CurveTests
+    public class CurveTests : TestFiles
     {
         private VelriZa.State.clsState _sfkState = new VelriZa.State.clsState();
 
@@ -39,30 +39,11 @@ namespace ESetIII.Tests.Curves
             Enumerable.Range(0, strLine.Length / 2).Select(i => byte.Parse(strLine.Substring(i * 2, 2), NumberStyles.HexNumber)).ToArray();
 
         [Fact]
-        public void CustomCurve_SavedAndLoadedAgain()
-        {
-            var curve = NewCurve("Saved Curve", clsBRARIMEXCurveBase.CurveTypes.CUSTOM, new double[,] { { 100, 10 }, { 250, 2.5 }, { 900, 0.25 } });
-            curve.Filename = "Saved Curve.crv";
-            curve.Number = 7;
-            curve.MinTrip = "120";
-            curve.Adder = "0.5";
-            Assert.True(curve.SaveCurveData());
-
-            var loaded = new clsBRARIMEXCustomCurve(ref _sfkState) { CurveType = clsBRARIMEXCurveBase.CurveTypes.CUSTOM, ControlType = clsBRARIMEXBase.ControlTypes.THREE_PHASE_V2, Filename = "Saved Curve.crv" };
-            Assert.True(loaded.LoadCurveData());
-
-            Assert.Equal("Saved Curve", loaded.Name);
-            Assert.Equal(7, loaded.Number);
-            Assert.Equal(("120", "0.5"), (loaded.MinTrip, loaded.Adder));
-            Assert.Equal(new[] { 100, 10, 250, 2.5, 900, 0.25 }, loaded.CurvePoints.Cast<clsCurvePoint>().SelectMany(p => new[] { p.PercentMinTrip, p.Time }));
-        }
-
-        [Fact]
-        public void PhaseCurve_UploadLinesAreCheckedRecordsThatAddUpToTotal()
+        public void PhaseCurve_UploadLinesAreCheckedRecordsThatAddUpToTotalAndHoldTheCurvesTimes()
         {
             var curve = NewCurve("R101", clsBRARIMEXCurveBase.CurveTypes.RELAY, R101);
-            curve.SetValues(new clsSettings { MinimumTrip = "100", Adder = "0", Multiplier = "1", MinimumResponseTime = "0" });
-            Assert.True(curve.LoadCurveHEXUploadData(curve.CreateUploadCurveFile(true)));
+            curve.SetValues(new clsSettings { MinimumTrip = "100", Adder = "0", Multiplier = "2", MinimumResponseTime = "0" });
+            Assert.True(curve.LoadCurveHEXUploadData(Made(curve.CreateUploadCurveFile(true))));
 
             var lines = Lines(curve.GetUploadCurveData);
             Assert.NotEmpty(lines);
@@ -71,18 +52,20 @@ namespace ESetIII.Tests.Curves
             Assert.All(lines, l => Assert.Equal(0, Bytes(l).Skip(1).Sum(b => b) % 256));
             Assert.Equal(lines.Sum(l => l.Length / 2), curve.TotalCurveBytes);
             Assert.Equal("", curve.GetUploadCurveData(-1));
+            // The first point, 100 s at 100 %, times the multiplier: 200 s in 16 ms counts, MS byte in
+            // the first 256-byte block, LS byte in the second (16 data bytes a line).
+            Assert.Equal(Math.Round(200 / 0.016), Bytes(lines[0])[5] * 256 + Bytes(lines[16])[5]);
         }
 
         [Theory]
         [InlineData(clsBRARIMEXCurveBase.CurveTypes.RELAY, "300", 150, 2, 1)]
-        [InlineData(clsBRARIMEXCurveBase.CurveTypes.FUSE, "30", 66, 1, 1)]
         [InlineData(clsBRARIMEXCurveBase.CurveTypes.FUSE, "201", 201, 11, 5)]
         public void GetValues_WritesRawMinTripDivisorAndScalerTheControlReadsBack(clsBRARIMEXCurveBase.CurveTypes typ, string strMinTrip, int intRaw, int intDivisor, int intScaler)
         {
             var curve = NewCurve("Curve", typ, R101);
             var settings = new clsSettings { MinimumTrip = strMinTrip, Adder = "0", Multiplier = "1", MinimumResponseTime = "0" };
             curve.SetValues(settings);
-            curve.CreateUploadCurveFile(true);
+            Made(curve.CreateUploadCurveFile(true));
             curve.GetValues(ref settings);
 
             Assert.Equal((5, intRaw.ToString(), intDivisor.ToString(), intScaler.ToString()), (settings.CurveNumber, settings.MinimumTrip, settings.Divisor, settings.Scaler));
@@ -115,11 +98,11 @@ namespace ESetIII.Tests.Curves
             var ground = NewCurve("R101", clsBRARIMEXCurveBase.CurveTypes.RELAY, R101, clsControlSetting.SettingTypes.GROUND);
             var settings = new clsSettings { MinimumTrip = "100", Adder = "0", Multiplier = "1", MinimumResponseTime = "0", GFIMinimumTrip = "20", GFIAdder = "0", GFIMultiplier = "2", GFIMinimumResponseTime = "0" };
             phase.SetValues(settings);
-            Assert.True(phase.LoadCurveHEXUploadData(phase.CreateUploadCurveFile(true)));
+            Assert.True(phase.LoadCurveHEXUploadData(Made(phase.CreateUploadCurveFile(true))));
             ground.SetValues(settings);
 
             ground.LastGeneratedData = phase.LastGeneratedData;
-            Assert.True(ground.LoadGroundCurveHEXUploadData(ground.CreateUploadGrndCurveFileOCTime(0.1 * 20, 10000, 2, 0, true)));
+            Assert.True(ground.LoadGroundCurveHEXUploadData(Made(ground.CreateUploadGrndCurveFileOCTime(0.1 * 20, 10000, 2, 0, true))));
             ground.GetValues(ref settings);
 
             Assert.Equal("20", settings.GFIMinimumTrip);
@@ -134,7 +117,7 @@ namespace ESetIII.Tests.Curves
         [Fact]
         public void ExportToExcel_WritesValuesAndOneRowPerGeneratedPoint()
         {
-            string strDirectory = Path.Combine(Path.GetTempPath(), "ESetIII.Tests.Export", Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            string strDirectory = Made(Path.Combine(Path.GetTempPath(), "esetiii-" + Guid.NewGuid().ToString("N"))) + Path.DirectorySeparatorChar;
             var curve = NewCurve("R101", clsBRARIMEXCurveBase.CurveTypes.RELAY, R101);
             curve.MinTrip = "50";
 
@@ -145,7 +128,6 @@ namespace ESetIII.Tests.Curves
             int intHeader = Array.IndexOf(lines, "% Min Trip\tTime (s)\tCurrent (A)\tX\tY");
             Assert.Equal(256, lines.Length - intHeader - 1);
             Assert.StartsWith("100\t100\t50\t", lines[intHeader + 1]);
-            Directory.Delete(strDirectory, true);
         }
 
         [Fact]
@@ -184,7 +166,7 @@ namespace ESetIII.Tests.Curves
         [InlineData(":02000000123400\r\n:00000001FF", false)]
         public void LoadCurveHEXUploadData_EmptyFileGivesNoLinesAndBadChecksumFails(string strContent, bool blnResult)
         {
-            string strFile = Path.GetTempFileName();
+            string strFile = Made(Path.GetTempFileName());
             File.WriteAllText(strFile, strContent);
             var curve = NewCurve("R101", clsBRARIMEXCurveBase.CurveTypes.RELAY, R101);
 

@@ -1,8 +1,12 @@
 using System;
+using System.Collections;
+using System.Configuration;
 using System.IO;
 using System.IO.Ports;
+using System.Linq;
 using ESetIII.Classes;
 using ESetIII.Classes.BaseClasses;
+using ESetIII.Classes.Curves;
 using Xunit;
 
 namespace ESetIII.Tests.Model
@@ -11,16 +15,9 @@ namespace ESetIII.Tests.Model
     /// The shipped settings store read through clsController.LoadSettings, as the main window does at start.
     /// The communications object can't start here (clsLogging reaches Windows Forms); LoadSettings logs that and goes on.
     /// </summary>
-    public class SettingsStoreTests
+    public class SettingsStoreTests : TestFiles
     {
-        internal static string CopyShippedStore()
-        {
-            string strDirectory = Path.Combine(Path.GetTempPath(), "esetiii-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(strDirectory);
-            string strFile = Path.Combine(strDirectory, "settings.xml");
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "settings.xml"), strFile);
-            return strFile;
-        }
+        private VelriZa.State.clsState _sfkState = new VelriZa.State.clsState();
 
         internal static clsController Load(string strFile)
         {
@@ -98,6 +95,43 @@ namespace ESetIII.Tests.Model
             Assert.Equal(3, ctl.GetDisplayData(clsController.DataTypes.TYPE_GFI_TIME_DELAY).DisplayData.Rows.Count);
             ctl.SetModel(clsBRARIMEXBase.ControlTypes.SINGLE_PHASE_V3);
             Assert.NotNull(ctl.GetModel());
+        }
+
+        [Fact]
+        public void NewCustomCurveGetsTheNextNumberItsFileAndIsListedForPhaseAndGround()
+        {
+            string strStore = CopyShippedStore();
+            clsController ctl = Load(strStore);
+            // As the main window hands it over from the curve editor.
+            var curve = new clsBRARIMEXCustomCurve(ref _sfkState) { ControlType = ctl.GetModelType(), SettingType = clsControlSetting.SettingTypes.PHASE, Name = "New Curve", Filename = "New Curve.crv", CurveType = clsBRARIMEXCurveBase.CurveTypes.CUSTOM, Selected = true, MinTrip = "120" };
+            curve.CurvePoints = new ArrayList { new clsCurvePoint { Number = 1, PercentMinTrip = 100, Time = 10 }, new clsCurvePoint { Number = 2, PercentMinTrip = 900, Time = 0.25 } };
+            string strFile = Made(ConfigurationManager.AppSettings["customCurvesDirectory"] + "\\Model II\\New Curve.crv");
+
+            Assert.True(ctl.SaveCurve(curve));
+
+            Assert.True(File.Exists(strFile));
+            ctl = Load(strStore);
+            foreach (clsControlSetting.SettingTypes typ in new[] { clsControlSetting.SettingTypes.PHASE, clsControlSetting.SettingTypes.GROUND })
+            {
+                var listed = ctl.GetCurves(typ).Cast<clsBRARIMEXCurveBase>().Single(c => c.Name == "New Curve");
+                Assert.Equal((3, clsBRARIMEXCurveBase.CurveTypes.CUSTOM, typ), (listed.Number, listed.CurveType, listed.SettingType));
+                Assert.True(listed.LoadCurveData());
+                Assert.Equal(("120", 900, 0.25), (listed.MinTrip, ((clsCurvePoint)listed.CurvePoints[1]).PercentMinTrip, ((clsCurvePoint)listed.CurvePoints[1]).Time));
+            }
+        }
+
+        [Fact]
+        public void CurveSwitchedOffIsReadBackAsNotSelected()
+        {
+            string strStore = CopyShippedStore();
+            clsController ctl = Load(strStore);
+            ArrayList aryCurves = ctl.GetCurves(clsControlSetting.SettingTypes.PHASE);
+            ((clsBRARIMEXCurveBase)aryCurves[1]).Selected = false;
+
+            ctl.SaveSelectedCurves(aryCurves);
+
+            var relay = (clsBRARIMEXCurveBase)Load(strStore).GetCurves(clsControlSetting.SettingTypes.PHASE)[1];
+            Assert.Equal(("R101", false), (relay.Name, relay.Selected));
         }
 
         [Fact]

@@ -11,35 +11,43 @@ namespace ESetIII.Tests.Model
     /// <summary>
     /// User settings files (.st3, legacy .set) opened and saved through clsController and clsUserSettings.
     /// </summary>
-    public class UserSettingsTests
+    public class UserSettingsTests : TestFiles
     {
         [Fact]
-        public void St3SavedIsRememberedAndOpenedAgain()
+        public void St3SavedIsRememberedAndOpenedAgainWithEveryValue()
         {
-            string strStore = SettingsStoreTests.CopyShippedStore();
+            string strStore = CopyShippedStore();
             string strFile = Path.Combine(Path.GetDirectoryName(strStore), "job.st3");
             clsController ctl = SettingsStoreTests.Load(strStore);
-            clsSettings cls = ctl.RetrieveUserSetting();
-            cls.CurveName = "R101";
-            cls.GFICurveName = "R101";
-            cls.MinimumTrip = "250";
-            cls.UploadGroundCurve = true;
+            // Every element the file holds, each with a value of its own.
+            clsSettings cls = new clsSettings
+            {
+                ControlType = clsBRARIMEXBase.ControlTypes.SINGLE_PHASE_V2, MinimumTrip = "250", Adder = "0.5", Multiplier = "1.5", MinimumResponseTime = "0.05",
+                InrushMinimumTripMultiplier = "3", InrushActiveTime = "0.2", InstantaneousTrip = "12", OCTimeDelay = "0.1",
+                CurveName = "R101", CurveNumber = 2, CurveType = clsBRARIMEXCurveBase.CurveTypes.RELAY,
+                GFIMinimumTrip = "5", GFIAdder = "0.25", GFIMultiplier = "2", GFIMinimumResponseTime = "0.03", GFIInrushMinimumTripMultiplier = "4",
+                GFIInrushActiveTime = "0.4", GFIInstantaneousTrip = "6", GFITimeDelay = "0.7",
+                GFICurveName = "K10", GFICurveNumber = 1, GFICurveType = clsBRARIMEXCurveBase.CurveTypes.FUSE, UploadGroundCurve = true,
+            };
+            Func<clsSettings, object[]> values = (s) => new object[]
+            {
+                s.ControlType, s.MinimumTrip, s.Adder, s.Multiplier, s.MinimumResponseTime, s.InrushMinimumTripMultiplier, s.InrushActiveTime,
+                s.InstantaneousTrip, s.OCTimeDelay, s.CurveName, s.CurveNumber, s.CurveType, s.GFIMinimumTrip, s.GFIAdder, s.GFIMultiplier,
+                s.GFIMinimumResponseTime, s.GFIInrushMinimumTripMultiplier, s.GFIInrushActiveTime, s.GFIInstantaneousTrip, s.GFITimeDelay,
+                s.GFICurveName, s.GFICurveNumber, s.GFICurveType, s.UploadGroundCurve,
+            };
 
             Assert.True(ctl.SaveUserSettings(cls, strFile));
 
             ctl = SettingsStoreTests.Load(strStore);
             Assert.Equal(strFile, ctl.GetUserSettingFile());
-            clsSettings loaded = ctl.LoadUserSettings();
-            Assert.Equal((clsBRARIMEXBase.ControlTypes.THREE_PHASE_V2, "250", "1", "R101", 2, clsBRARIMEXCurveBase.CurveTypes.RELAY),
-                (loaded.ControlType, loaded.MinimumTrip, loaded.Multiplier, loaded.CurveName, loaded.CurveNumber, loaded.CurveType));
-            Assert.Equal(("1", "0", "R101", 2, clsBRARIMEXCurveBase.CurveTypes.RELAY, true),
-                (loaded.GFIMinimumTrip, loaded.GFITimeDelay, loaded.GFICurveName, loaded.GFICurveNumber, loaded.GFICurveType, loaded.UploadGroundCurve));
+            Assert.Equal(values(cls), values(ctl.LoadUserSettings()));
         }
 
         [Fact]
         public void LegacySetIsOpenedAsThreePhaseV2WithTheModelsCurveNames()
         {
-            string strStore = SettingsStoreTests.CopyShippedStore();
+            string strStore = CopyShippedStore();
             string strFile = Path.Combine(Path.GetDirectoryName(strStore), "old.set");
             string[] arySegments = Enumerable.Repeat("00000000", 30).ToArray();
             Func<byte[], string> hex = (b) => BitConverter.ToString(b).Replace("-", "");
@@ -65,7 +73,7 @@ namespace ESetIII.Tests.Model
         [Fact]
         public void FileThatIsNoSettingsFileIsRefusedAndForgotten()
         {
-            string strStore = SettingsStoreTests.CopyShippedStore();
+            string strStore = CopyShippedStore();
             string strFile = Path.Combine(Path.GetDirectoryName(strStore), "job.st3");
             clsController ctl = SettingsStoreTests.Load(strStore);
             clsSettings cls = ctl.RetrieveUserSetting();
