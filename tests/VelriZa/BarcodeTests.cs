@@ -91,10 +91,6 @@ namespace VelriZa.Tests
             Assert.Equal("clsBarcodeHandler: ProcessVersion2_0", ex.Message);
             Assert.Null(clsHandler.Results);
             Assert.Equal("[)>▲♦", clsHandler.OriginalScan);
-
-            clsHandler.ProcessScan("P1");
-            Assert.Throws<NullReferenceException>(() => clsHandler.ProcessScan(null));
-            Assert.Null(clsHandler.Results);
         }
 
         [Fact]

@@ -36,15 +36,13 @@ namespace VelriZa.Tests
         }
 
         [Fact]
-        public void AES_RoundTrip_Deterministic()
+        public void AES_KnownCiphertext_BothWays()
         {
-            using (clsAESEncryption clsAES = new clsAESEncryption())
+            // AES-128-CBC of the UTF-16LE text, PKCS7 padded, as openssl enc gives it.
+            using (clsAESEncryption clsAES = new clsAESEncryption("FEDCBA9876543210", "0123456789ABCDEF"))
             {
-                string strCipher = clsAES.EncryptText("Grüße, ESetIII");
-
-                Assert.NotEqual("Grüße, ESetIII", strCipher);
-                Assert.Equal(strCipher, clsAES.EncryptText("Grüße, ESetIII"));
-                Assert.Equal("Grüße, ESetIII", clsAES.DecryptText(strCipher));
+                Assert.Equal("SA53nq8Jw+mAY4/WI3viTSjV4wOFJuS0KAynijOPkiM=", clsAES.EncryptText("Serial 000123"));
+                Assert.Equal("Serial 000123", clsAES.DecryptText("SA53nq8Jw+mAY4/WI3viTSjV4wOFJuS0KAynijOPkiM="));
             }
         }
 

@@ -62,6 +62,7 @@ namespace VelriZa.Tests
 
             Assert.True(enmAttributes.Has(FileAttributes.Hidden));
             Assert.False(enmAttributes.Has(FileAttributes.System));
+            Assert.False(enmAttributes.Has(FileAttributes.Hidden | FileAttributes.System));
             Assert.True(FileAttributes.Hidden.Is(FileAttributes.Hidden));
             Assert.False(enmAttributes.Is(FileAttributes.Hidden));
             Assert.Equal(enmAttributes | FileAttributes.System, enmAttributes.Add(FileAttributes.System));
