@@ -211,6 +211,7 @@ namespace ESetIII
 					System.Windows.MessageBox.Show(this, strMessage, _clsResources.FindResourceString("MessageBoxTitle:SystemError"), 
 						MessageBoxButton.OK, MessageBoxImage.Error);
 					_blnCommunicating = false;
+					_blnWritingCalData = false;
 					HandleControls(true);
 				}
 				else
@@ -855,6 +856,7 @@ namespace ESetIII
                 if (_blnCommunicating == false)
                 {
                     _blnCommunicating = true;
+                    _blnWritingCalData = true;
                     
                     _Controller.SetAmpCalibration(_phsCalibrationPhase, GetCalibrationValue(_phsCalibrationPhase));
                 }
@@ -1042,8 +1044,8 @@ namespace ESetIII
 
 		private delegate void dlgHandleCalibrate(clsBRARIMEXBase.CALIBRATIONS phase);
 		/// <summary>
-		/// Writing does not start here. The phase is stored, and ReceiveAmpData arms the write
-		/// timer once the read that is in progress returns, so a write never overlaps a read.
+		/// Writing does not start here. The phase is stored, a read is scheduled, and ReceiveAmpData
+		/// arms the write timer once a read returns, so a write never overlaps a read.
 		/// </summary>
 		private void HandleCalibrate(clsBRARIMEXBase.CALIBRATIONS phase)
 		{
@@ -1064,6 +1066,9 @@ namespace ESetIII
 				}
 
 			    _phsCalibrationPhase = phase;
+
+			    // Polling may have stopped after an error, so a read is scheduled to carry the write.
+			    _tmrReadDataTimer.Change(_intReadAmpsTime, Timeout.Infinite);
 			}
 			catch (Exception ex)
 			{
