@@ -2018,7 +2018,7 @@ namespace ESetIII.Classes.BaseClasses
                             }
                             // A short reply carries no version, so the type byte is taken from
                             // index 1 and _strFirmwareVersion keeps its earlier value.
-                            if (bytData.Length > 2)
+                            if (bytData.Length > 3)
                             {
                                 // Byte 2 is the whole part of the version and byte 1 is the
                                 // hundredths. For example, bytes 2 and 1 holding 1 and 3 give
