@@ -1928,7 +1928,7 @@ namespace ESetIII.Classes.Controls
                     //
                     // Send current progress to display to user
                     //
-                    int intTotalBytes = ((ESetIII.Classes.BaseClasses.clsBRARIMEXCurveBase )_aryCurves[_intCurveIndex]).TotalCurveBytes;
+                    int intTotalBytes = _intCurveIndex >= 0 ? ((ESetIII.Classes.BaseClasses.clsBRARIMEXCurveBase )_aryCurves[_intCurveIndex]).TotalCurveBytes : 0;
                     ThreadPool.QueueUserWorkItem(new WaitCallback(NotifyObserversDisplayCurveProgress), intTotalBytes);
 
                     //
@@ -2059,7 +2059,7 @@ namespace ESetIII.Classes.Controls
                     //
                     // Get the next line of data
                     //
-                    strLine = ((ESetIII.Classes.BaseClasses.clsBRARIMEXCurveBase)_aryCurves[_intCurveIndex]).GetUploadCurveData(_intCurveCurrentIndex);
+                    strLine = _intCurveIndex >= 0 ? ((ESetIII.Classes.BaseClasses.clsBRARIMEXCurveBase)_aryCurves[_intCurveIndex]).GetUploadCurveData(_intCurveCurrentIndex) : string.Empty;
                     // The index moves forward before the empty-line check. On the pass that ends
                     // the curve it is one past the last line, and WriteCalibrationSettings resets
                     // it to 0 before the next upload.
