@@ -969,7 +969,7 @@ namespace ESetIII.Classes.Controls
                     // password.
                     bytTemp = new Byte[bytData.Length - 1];
                     Buffer.BlockCopy(bytData, 0, bytTemp, 0, bytTemp.Length);
-                    _strCurrentPassword = ASCIIEncoding.ASCII.GetString(bytTemp);
+                    _strCurrentPassword = ASCIIEncoding.ASCII.GetString(bytTemp).TrimEnd('\0');
                 }
                 else
                 {
@@ -1010,7 +1010,7 @@ namespace ESetIII.Classes.Controls
                 _clsSettings.InrushMinimumTripMultiplier = bytData[3].ToString();
                 // Little-endian 16-bit value. Example: bytes 0x0F and 0x00 give 15, and 15 / 10
                 // gives "1.5".
-                _clsSettings.InrushActiveTime = ((bytData[4] + bytData[5] * 256) / 10f).ToString();
+                _clsSettings.InrushActiveTime = ((bytData[4] + bytData[5] * 256) / 10f).ToString(CultureInfo.InvariantCulture);
                 _clsSettings.CurveType = DetermineCurveType(bytData[6]);
                 _clsSettings.Divisor = bytData[7].ToString();
                 _clsSettings.Scaler = bytData[8].ToString();
@@ -1036,7 +1036,7 @@ namespace ESetIII.Classes.Controls
                 // Bytes 12 and 13 hold the overcurrent delay in thousandths, little-endian.
                 // Example: 0xFA and 0x00 give 250, which becomes "0.25". This matches the ×1000
                 // applied on upload.
-                _clsSettings.OCTimeDelay = ((bytData[12] + bytData[13] * 256) / 1000f).ToString();
+                _clsSettings.OCTimeDelay = ((bytData[12] + bytData[13] * 256) / 1000f).ToString(CultureInfo.InvariantCulture);
                 _clsSettings.InstantaneousTrip = (bytData[16] + bytData[17] * 256).ToString();
                 // Bit 0x02 of the flags byte set means overcurrent is enabled. GROUP_2 sets the
                 // same bit when the curve type is not DISABLED.
@@ -1059,9 +1059,9 @@ namespace ESetIII.Classes.Controls
                 {
                     // Bytes 33 and 34 hold the Adder in hundredths, little-endian. Example: 150
                     // becomes "1.5".
-                    _clsSettings.Adder = ((bytData[33] + bytData[34] * 256) / 100f).ToString();
-                    _clsSettings.Multiplier = (bytData[35] / 100f).ToString();
-                    _clsSettings.MinimumResponseTime = (bytData[36] / 100f).ToString();
+                    _clsSettings.Adder = ((bytData[33] + bytData[34] * 256) / 100f).ToString(CultureInfo.InvariantCulture);
+                    _clsSettings.Multiplier = (bytData[35] / 100f).ToString(CultureInfo.InvariantCulture);
+                    _clsSettings.MinimumResponseTime = (bytData[36] / 100f).ToString(CultureInfo.InvariantCulture);
                 }
                 else
                 {
