@@ -855,9 +855,8 @@ namespace ESetIII.Classes.Controls
                 {
                     _steState = STATE.STATE_UPLOAD_CURVE;
                     // The total curve size is read before the upload starts, so the progress
-                    // display has its maximum. This needs _intCurveIndex to point at a loaded
-                    // curve.
-                    int intBytes = ((clsBRARIMEXCurveBase)_aryCurves[_intCurveIndex]).TotalCurveBytes;
+                    // display has its maximum. With no curve loaded the maximum is zero.
+                    int intBytes = _intCurveIndex >= 0 ? ((clsBRARIMEXCurveBase)_aryCurves[_intCurveIndex]).TotalCurveBytes : 0;
                     System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(this.NotifyObserversDisplayCurveProgress),
                         intBytes);
                     AddEventHandlers();
@@ -945,7 +944,7 @@ namespace ESetIII.Classes.Controls
                     // Progress is reported with the count from before this line is added, so the
                     // first report is always zero.
                     System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(this.NotifyObserversUpdateProgress), _intBytesUploaded);
-                    strHexValue = ((clsBRARIMEXCurveBase)_aryCurves[_intCurveIndex]).GetUploadCurveData(_intCurveCurrentIndex);
+                    strHexValue = _intCurveIndex >= 0 ? ((clsBRARIMEXCurveBase)_aryCurves[_intCurveIndex]).GetUploadCurveData(_intCurveCurrentIndex) : String.Empty;
                     // The index moves forward even when the returned line is empty, so a repeated
                     // acknowledge after the end keeps reading past the last line.
                     _intCurveCurrentIndex++;
@@ -1081,7 +1080,7 @@ namespace ESetIII.Classes.Controls
                             // a single byte before the cast.
                             bytCRC = (Byte)((~bytCRC + 0x01) & 0xFF);
                             bytCommand[bytCommand.Length - 1] = bytCRC;
-                            _ussState = UPLOAD_SETTINGS_STATE.GROUP_3;
+                            _ussState = UPLOAD_SETTINGS_STATE.GROUP_2;
                             clsLog.LogMessage("clsBRARIMEXThreePhase - HandleWriteSettingsUploadUploadSettings: Sending Group 1 Data ... ");
                             System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(this.NotifyObservers),
                                 _clsResources.FindResourceString("Communications:UploadingSettings"));
@@ -1832,8 +1831,9 @@ namespace ESetIII.Classes.Controls
                             }
                             else
                             {
-                                // The grnd curve for these types of controls is copied from the over current curve settings
-                                ((clsBRARIMEXCurveBase)_aryCurves[_intGroundCurveIndex]).LastGeneratedData = ((clsBRARIMEXCurveBase)_aryCurves[_intCurveIndex]).LastGeneratedData;
+                                // The grnd curve for these types of controls is copied from the over current curve settings;
+                                // with the over current curve disabled its own points give the times
+                                ((clsBRARIMEXCurveBase)_aryCurves[_intGroundCurveIndex]).LastGeneratedData = _intCurveIndex >= 0 ? ((clsBRARIMEXCurveBase)_aryCurves[_intCurveIndex]).LastGeneratedData : null;
                                 // GFIMinimumTrip is read here before the scaling below, so the
                                 // value is in user units. "50" gives a time delay of 5.0.
                                 Double ocTimeDelay =(Double.Parse(_clsUploadSettings.GFIMinimumTrip, System.Globalization.NumberStyles.Number,
