@@ -664,8 +664,8 @@ namespace ESetIII.Classes.Controls
                             ((clsBRARIMEXCurveBase)_aryCurves[_intGroundCurveIndex]).LoadCurveData();
                             ((clsBRARIMEXCurveBase)_aryCurves[_intGroundCurveIndex]).SetValues(_clsUploadSettings);
                             // The two GRN_TIME types build the ground file from the settings
-                            // alone. All other types reuse the phase curve's generated data, so
-                            // they depend on _intCurveIndex being valid.
+                            // alone. All other types reuse the phase curve's generated data; with
+                            // the phase curve disabled the ground curve's own points give the times.
                             if (_typInternalControlType == CONTROL_TYPES.PHASE_3_452_GRN_TIME ||
                                     _typInternalControlType == CONTROL_TYPES.PHASE_3_452_GRN_TIME_V2)
                             {
@@ -673,7 +673,7 @@ namespace ESetIII.Classes.Controls
                             }
                             else
                             {
-                                ((clsBRARIMEXCurveBase)_aryCurves[_intGroundCurveIndex]).LastGeneratedData = ((clsBRARIMEXCurveBase)_aryCurves[_intCurveIndex]).LastGeneratedData;
+                                ((clsBRARIMEXCurveBase)_aryCurves[_intGroundCurveIndex]).LastGeneratedData = _intCurveIndex >= 0 ? ((clsBRARIMEXCurveBase)_aryCurves[_intCurveIndex]).LastGeneratedData : null;
                                 // The ground minimum trip is scaled by 0.1 for this generator. For
                                 // example, "30" becomes 3.0. The time dial is fixed at 10000.
                                 double mintrip = 0.1 * double.Parse(_clsUploadSettings.GFIMinimumTrip,
@@ -1348,7 +1348,7 @@ namespace ESetIII.Classes.Controls
                     // All bytes except the last are copied, so the password string is always 8
                     // characters.
                     Buffer.BlockCopy(bytData, 0, bytPassword, 0, bytPassword.Length);
-                    _strCurrentPassword = Encoding.ASCII.GetString(bytPassword);
+                    _strCurrentPassword = Encoding.ASCII.GetString(bytPassword).TrimEnd('\0');
                 }
                 else
                 {
@@ -1388,7 +1388,7 @@ namespace ESetIII.Classes.Controls
                 }
                 _clsSettings.InrushMinimumTripMultiplier = bytData[3].ToString();
                 // Tenths of a second are converted to seconds. For example, 15 becomes "1.5".
-                _clsSettings.InrushActiveTime = (((bytData[4] + (bytData[5] * 256)) / 10F)).ToString();
+                _clsSettings.InrushActiveTime = (((bytData[4] + (bytData[5] * 256)) / 10F)).ToString(CultureInfo.InvariantCulture);
                 _clsSettings.CurveType = DetermineCurveType(bytData[6]);
                 _clsSettings.Divisor = bytData[7].ToString();
                 _clsSettings.Scaler = bytData[8].ToString();
@@ -1408,8 +1408,8 @@ namespace ESetIII.Classes.Controls
                     // against float error, so 66 gives 30 and not 29.
                     _clsSettings.MinimumTrip = Math.Truncate(float.Parse(_clsSettings.MinimumTrip, NumberStyles.Number, CultureInfo.InvariantCulture) / 2.2 + 1e-05).ToString();
                 }
-                _clsSettings.GFITimeDelay = (((bytData[10] + (bytData[11] * 256)) / 1000F)).ToString();
-                _clsSettings.OCTimeDelay = (((bytData[12] + (bytData[13] * 256)) / 1000F)).ToString();
+                _clsSettings.GFITimeDelay = (((bytData[10] + (bytData[11] * 256)) / 1000F)).ToString(CultureInfo.InvariantCulture);
+                _clsSettings.OCTimeDelay = (((bytData[12] + (bytData[13] * 256)) / 1000F)).ToString(CultureInfo.InvariantCulture);
                 _clsSettings.InstantaneousTrip = (bytData[16] + (bytData[17] * 256)).ToString();
                 // The bits of byte 18 match the config byte in upload group 2: 1 is ground
                 // enabled, 2 is overcurrent enabled, 4 is reverse fault data.
@@ -1426,23 +1426,22 @@ namespace ESetIII.Classes.Controls
                 _clsSettings.ReverseFaultData = (bytData[18] & 4) > 0;
                 // The cached flag is passed to later amp and fault decodes.
                 _blnReverseFaultEnabled = _clsSettings.ReverseFaultData;
-                // The ground formula uses byte 21 as divisor of the raw value and byte 20 as
-                // multiplier, the reverse of the stored field names. A zero or negative result is
-                // replaced by "1".
+                // The ground formula divides the raw value by byte 21, the scaler, and multiplies
+                // it by byte 20, the divisor. A zero or negative result is replaced by "1".
                 _clsSettings.GFIMinimumTrip = (bytData[19] / (float)bytData[21] * bytData[20]).ToString();
                 if (float.Parse(_clsSettings.GFIMinimumTrip, NumberStyles.Number, CultureInfo.InvariantCulture) <= 0)
                 {
                     _clsSettings.GFIMinimumTrip = "1";
                 }
-                _clsSettings.GFIScaler = bytData[20].ToString();
-                _clsSettings.GFIDivisor = bytData[21].ToString();
+                _clsSettings.GFIScaler = bytData[21].ToString();
+                _clsSettings.GFIDivisor = bytData[20].ToString();
                 _clsSettings.GFIInstantaneousTrip = (bytData[22] + (bytData[23] * 256)).ToString();
                 _clsSettings.GFIInrushMinimumTripMultiplier = bytData[24].ToString();
                 if (int.Parse(_clsSettings.GFIInrushMinimumTripMultiplier, NumberStyles.Number, CultureInfo.InvariantCulture) <= 0)
                 {
                     _clsSettings.GFIInrushMinimumTripMultiplier = "1";
                 }
-                _clsSettings.GFIInrushActiveTime = (((bytData[25] + (bytData[26] * 256)) / 10F)).ToString();
+                _clsSettings.GFIInrushActiveTime = (((bytData[25] + (bytData[26] * 256)) / 10F)).ToString(CultureInfo.InvariantCulture);
                 _clsSettings.GFICurveNumber = bytData[27];
 
                 // Only replies of 38 bytes or more carry the ground curve type and the curve
@@ -1459,12 +1458,12 @@ namespace ESetIII.Classes.Controls
                     } 
                     // Values in hundredths are converted back to the units the user enters. For
                     // example, 35 becomes "0.35".
-                    _clsSettings.GFIAdder = ((bytData[29] + (bytData[30] * 256)) / 100F).ToString();
-                    _clsSettings.GFIMultiplier = (bytData[31] / 100F).ToString();
-                    _clsSettings.GFIMinimumResponseTime = (bytData[32] / 100F).ToString();
-                    _clsSettings.Adder = ((bytData[33] + (bytData[34] * 256)) / 100F).ToString();
-                    _clsSettings.Multiplier = (bytData[35] / 100F).ToString();
-                    _clsSettings.MinimumResponseTime = (bytData[36] / 100F).ToString();
+                    _clsSettings.GFIAdder = ((bytData[29] + (bytData[30] * 256)) / 100F).ToString(CultureInfo.InvariantCulture);
+                    _clsSettings.GFIMultiplier = (bytData[31] / 100F).ToString(CultureInfo.InvariantCulture);
+                    _clsSettings.GFIMinimumResponseTime = (bytData[32] / 100F).ToString(CultureInfo.InvariantCulture);
+                    _clsSettings.Adder = ((bytData[33] + (bytData[34] * 256)) / 100F).ToString(CultureInfo.InvariantCulture);
+                    _clsSettings.Multiplier = (bytData[35] / 100F).ToString(CultureInfo.InvariantCulture);
+                    _clsSettings.MinimumResponseTime = (bytData[36] / 100F).ToString(CultureInfo.InvariantCulture);
                     if (_clsSettings.GFICurveType == clsBRARIMEXCurveBase.CurveTypes.FUSE)
                     {
                         _clsSettings.GFIMinimumTrip = Math.Truncate(float.Parse(_clsSettings.GFIMinimumTrip, NumberStyles.Number, CultureInfo.InvariantCulture) / 2.2 + 1e-05).ToString();
