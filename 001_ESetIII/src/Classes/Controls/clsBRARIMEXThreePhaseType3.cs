@@ -1056,10 +1056,10 @@ namespace ESetIII.Classes.Controls
                     clsLog.LogMessage("clsBRARIMEXThreePhaseType3 - HandleReadPassword: Password is set ... ");
                     _blnUsePassword = true;
                     // Copies everything except the last byte, so with a 9-byte reply the password
-                    // is exactly 8 ASCII characters.
+                    // is up to 8 ASCII characters, with any trailing zero padding removed.
                     bytBuffer = new byte[bytData.Length - 1];
                     Buffer.BlockCopy(bytData, 0, bytBuffer, 0, bytBuffer.Length);
-                    _strCurrentPassword = Encoding.ASCII.GetString(bytBuffer);
+                    _strCurrentPassword = Encoding.ASCII.GetString(bytBuffer).TrimEnd('\0');
                 }
                 else
                 {
@@ -1093,7 +1093,7 @@ namespace ESetIII.Classes.Controls
                 // CurveNumber comes from a byte, so this guard never fires for this source.
                 if (_clsSettings.CurveNumber < 0) _clsSettings.CurveNumber = 0;
                 _clsSettings.InrushMinimumTripMultiplier = bytData[3].ToString();
-                _clsSettings.InrushActiveTime = (((bytData[4]) + (bytData[5] * 256)) / 10f).ToString();
+                _clsSettings.InrushActiveTime = (((bytData[4]) + (bytData[5] * 256)) / 10f).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 _clsSettings.CurveType = DetermineCurveType(bytData[6]);
                 _clsSettings.Divisor = bytData[7].ToString();
                 _clsSettings.Scaler = bytData[8].ToString();
@@ -1113,8 +1113,8 @@ namespace ESetIII.Classes.Controls
                     // 0.00001 keeps exact values from dropping by one: 66 / 2.2 gives 30, not 29.
                     _clsSettings.MinimumTrip = Math.Truncate((float.Parse(_clsSettings.MinimumTrip, NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture) / 2.2) + 0.00001).ToString();
                 }
-                _clsSettings.GFITimeDelay = (((bytData[10]) + (bytData[11] * 256)) / 1000f).ToString();
-                _clsSettings.OCTimeDelay = (((bytData[12]) + (bytData[13] * 256)) / 1000f).ToString();
+                _clsSettings.GFITimeDelay = (((bytData[10]) + (bytData[11] * 256)) / 1000f).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                _clsSettings.OCTimeDelay = (((bytData[12]) + (bytData[13] * 256)) / 1000f).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 _clsSettings.InstantaneousTrip = ((bytData[16]) + (bytData[17] * 256)).ToString();
                 // Flag byte: bit 0 means GFI is enabled, bit 1 means OC is enabled, and bit 2
                 // means reverse fault. These are the same bits that group 2 writes.
@@ -1128,8 +1128,8 @@ namespace ESetIII.Classes.Controls
                 }
                 _clsSettings.ReverseFaultData = (bytData[18] & 0x04) > 0;
                 _blnReverseFaultEnabled = _clsSettings.ReverseFaultData;
-                // Here the order is raw / byte21 * byte20, and the stored GFIScaler is byte 20
-                // while GFIDivisor is byte 21. If byte 21 is 0, the float division gives Infinity
+                // Here the order is raw / byte21 * byte20, and the stored GFIDivisor is byte 20
+                // while GFIScaler is byte 21. If byte 21 is 0, the float division gives Infinity
                 // or NaN, which fails the <= 0 check and is kept. The fallback to 1 applies only
                 // to zero or negative values.
                 _clsSettings.GFIMinimumTrip = (((float)bytData[19] / (float)bytData[21]) * bytData[20]).ToString();
@@ -1137,15 +1137,15 @@ namespace ESetIII.Classes.Controls
                 {
                     _clsSettings.GFIMinimumTrip = "1";
                 }
-                _clsSettings.GFIScaler = bytData[20].ToString();
-                _clsSettings.GFIDivisor = bytData[21].ToString();
+                _clsSettings.GFIScaler = bytData[21].ToString();
+                _clsSettings.GFIDivisor = bytData[20].ToString();
                 _clsSettings.GFIInstantaneousTrip = ((bytData[22]) + (bytData[23] * 256)).ToString();
                 _clsSettings.GFIInrushMinimumTripMultiplier = bytData[24].ToString();
                 if (int.Parse(_clsSettings.GFIInrushMinimumTripMultiplier, NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture) <= 0)
                 {
                     _clsSettings.GFIInrushMinimumTripMultiplier = "1";
                 }
-                _clsSettings.GFIInrushActiveTime = (((bytData[25]) + (bytData[26] * 256)) / 10f).ToString();
+                _clsSettings.GFIInrushActiveTime = (((bytData[25]) + (bytData[26] * 256)) / 10f).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 _clsSettings.GFICurveNumber = bytData[27];
                 if (bytData.Length >= 38)
                 {
@@ -1157,12 +1157,12 @@ namespace ESetIII.Classes.Controls
                         _clsSettings.GFICurveType = clsBRARIMEXCurveBase.CurveTypes.RELAY;
                         _clsSettings.GFICurveNumber = 2;
                     }
-                    _clsSettings.GFIAdder = (((bytData[29]) + (bytData[30] * 256)) / 100f).ToString();
-                    _clsSettings.GFIMultiplier = (bytData[31] / 100f).ToString();
-                    _clsSettings.GFIMinimumResponseTime = (bytData[32] / 100f).ToString();
-                    _clsSettings.Adder = (((bytData[33]) + (bytData[34] * 256)) / 100f).ToString();
-                    _clsSettings.Multiplier = (bytData[35] / 100f).ToString();
-                    _clsSettings.MinimumResponseTime = (bytData[36] / 100f).ToString();
+                    _clsSettings.GFIAdder = (((bytData[29]) + (bytData[30] * 256)) / 100f).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    _clsSettings.GFIMultiplier = (bytData[31] / 100f).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    _clsSettings.GFIMinimumResponseTime = (bytData[32] / 100f).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    _clsSettings.Adder = (((bytData[33]) + (bytData[34] * 256)) / 100f).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    _clsSettings.Multiplier = (bytData[35] / 100f).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    _clsSettings.MinimumResponseTime = (bytData[36] / 100f).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     if (_clsSettings.GFICurveType == clsBRARIMEXCurveBase.CurveTypes.FUSE)
                     {
                         _clsSettings.GFIMinimumTrip = Math.Truncate((float.Parse(_clsSettings.GFIMinimumTrip, NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture) / 2.2) + 0.00001).ToString();
