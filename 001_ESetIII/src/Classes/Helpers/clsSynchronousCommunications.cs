@@ -64,6 +64,11 @@ namespace ESetIII.Classes.Helpers
         /// process, not just per object.
         /// </summary>
         private static object _objCommLock = new object();
+
+        /// <summary>
+        /// True while a request holds the lock, so a nested call on the same thread is refused.
+        /// </summary>
+        private static bool _blnRequestInProgress = false;
         #endregion
 
         #region Public Methods
@@ -81,6 +86,13 @@ namespace ESetIII.Classes.Helpers
             // CleanUp.
             if (Monitor.TryEnter(_objCommLock))
             {
+                if (_blnRequestInProgress)
+                {
+                    Monitor.Exit(_objCommLock);
+                    throw new CommunicationsBusyException();
+                }
+                _blnRequestInProgress = true;
+
                 // Need to add the event handlers BEFORE sending the message out.  Otherwise, the handler might not get called because the
                 // handler was not setup yet.
                 AddEventHandlers();
@@ -235,6 +247,7 @@ namespace ESetIII.Classes.Helpers
             }
 
             // Ok, our time ran out since all this waiting.  Clean up.
+            RemoveEventHandlers();
             CleanUp();
             // Throw a timeout exception.
             throw new TimeoutOccurredException();                
@@ -268,6 +281,7 @@ namespace ESetIII.Classes.Helpers
             _areInvalidSettingsReceived = null;
 
             // Release the busy lock.            
+            _blnRequestInProgress = false;
             Monitor.Exit(_objCommLock);
         }
         #endregion
