@@ -523,6 +523,7 @@ namespace ESetIII.Classes {
 						// Clear the receive buffer.
 						//
 						ClearBuffers(false, true);
+						_intRxLength = 0;
 						_port.Write(_bytTxMessage, 0, _intTxLength);
 						sb = new StringBuilder("clsCommunications - Sending message: ");
 
@@ -999,7 +1000,7 @@ namespace ESetIII.Classes {
 				//
 				// Determine if the unit has sent ERROR for communication faults
 				//
-				if ( bytData[(int) COMMANDS.NONE] == (int) COMMANDS.COM_ERR ) {
+				if ( _intOffset == bytData.Length && bytData[(int) COMMANDS.NONE] == (int) COMMANDS.COM_ERR ) {
 					if ( ErrorReceived != null ) {
 						ErrorReceived.Invoke(_clsResources.FindResourceString("Communications:ErrorOccurred"));
 					}
@@ -1009,7 +1010,7 @@ namespace ESetIII.Classes {
 				//
 				// Determine if the unit has sent TIMEOUT for communicaton faults
 				//
-				else if ( bytData[(int) COMMANDS.NONE] == (int) COMMANDS.TIME_OUT ) {
+				else if ( _intOffset == bytData.Length && bytData[(int) COMMANDS.NONE] == (int) COMMANDS.TIME_OUT ) {
 					if ( ErrorReceived != null ) {
 						ErrorReceived.Invoke(_clsResources.FindResourceString("Communications:TimeoutOccurred"));
 					}
