@@ -121,7 +121,7 @@ namespace ESetIII.Tests.Model
         }
 
         [Fact]
-        public void CurveSwitchedOffIsReadBackAsNotSelected()
+        public void CurveSwitchedOffIsReadBackAsNotSelectedForItsModelOnly()
         {
             string strStore = CopyShippedStore();
             clsController ctl = Load(strStore);
@@ -130,8 +130,13 @@ namespace ESetIII.Tests.Model
 
             ctl.SaveSelectedCurves(aryCurves);
 
-            var relay = (clsBRARIMEXCurveBase)Load(strStore).GetCurves(clsControlSetting.SettingTypes.PHASE)[1];
+            ctl = Load(strStore);
+            var relay = (clsBRARIMEXCurveBase)ctl.GetCurves(clsControlSetting.SettingTypes.PHASE)[1];
             Assert.Equal(("R101", false), (relay.Name, relay.Selected));
+            // The V3 model lists a relay curve of the same name; its tick is its own.
+            ctl.SetModel(clsBRARIMEXBase.ControlTypes.THREE_PHASE_V3);
+            relay = (clsBRARIMEXCurveBase)ctl.GetCurves(clsControlSetting.SettingTypes.PHASE)[1];
+            Assert.Equal(("R101", true), (relay.Name, relay.Selected));
         }
 
         [Fact]

@@ -1180,6 +1180,12 @@ namespace ESetIII.Classes
                 // Update the curves in the settings XML
                 foreach (DataRow rowMVI in _dstSettings.Tables[clsDefinitions.TABLE_MVI].Rows)
                 {
+                    // Only the MVI of the current control type is updated
+                    if (rowMVI[clsDefinitions.COLUMN_ID].ToString() != ((int)_typCurrent).ToString())
+                    {
+                        continue;
+                    }
+
                     // Get the MVI Index
                     intMVIIndex = int.Parse(rowMVI[clsDefinitions.COLUMN_MVI_ID].ToString(), NumberStyles.Number, CultureInfo.InvariantCulture);
 
