@@ -71,6 +71,21 @@ namespace ESetIII.Tests.Model
         }
 
         [Fact]
+        public void LegacySetWhoseCurveNoModelHasIsSavedAsSt3()
+        {
+            string strStore = CopyShippedStore();
+            string strFile = Path.Combine(Path.GetDirectoryName(strStore), "old.set");
+            // Fuse curve number 0, which no curve has.
+            File.WriteAllLines(strFile, new[] { "[CURVES_SETTINGS]", "DATA=" + string.Concat(Enumerable.Repeat("00000000", 30)) });
+            clsController ctl = SettingsStoreTests.Load(strStore);
+
+            clsSettings cls = ctl.LoadUserSettings(strFile);
+
+            Assert.Null(cls.CurveName);
+            Assert.True(ctl.SaveUserSettings(cls, Path.ChangeExtension(strFile, ".st3")));
+        }
+
+        [Fact]
         public void FileThatIsNoSettingsFileIsRefusedAndForgotten()
         {
             string strStore = CopyShippedStore();

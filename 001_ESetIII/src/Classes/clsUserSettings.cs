@@ -525,8 +525,8 @@ namespace ESetIII.Classes
 				builder.Append("<instantaneous_trip>" + this.CurrentSettings.InstantaneousTrip.ToString() + "</instantaneous_trip>");
 				builder.Append("<oc_time_delay>" + this.CurrentSettings.OCTimeDelay.ToString() + "</oc_time_delay>");
 				// A null value among these fields throws, and the save then returns false. Only
-				// GFICurveName is guarded against null.
-				builder.Append("<curve_name>" + this.CurrentSettings.CurveName.ToString() + "</curve_name>");
+				// CurveName and GFICurveName are guarded against null.
+				builder.Append("<curve_name>" + (this.CurrentSettings.CurveName == null ? "" : this.CurrentSettings.CurveName.ToString()) + "</curve_name>");
 				builder.Append("<curve_number>" + this.CurrentSettings.CurveNumber.ToString() + "</curve_number>");
 				builder.Append("<curve_type>" + this.CurrentSettings.CurveType.ToString() + "</curve_type>");
 				builder.Append("<gfi_min_trip>" + this.CurrentSettings.GFIMinimumTrip.ToString() + "</gfi_min_trip>");
