@@ -315,7 +315,9 @@ namespace ESetIII
                 {
                     case "btnOK":
                         // SaveData catches its own errors, so DialogResult is set to true even if
-                        // reading a selection fails.
+                        // reading a selection fails. With no port selected the dialog stays open.
+                        if (cboPorts.SelectedItem == null)
+                            break;
                         this.SaveData();
                         DialogResult = true;
                         break;
