@@ -537,6 +537,7 @@ namespace ESetIII
                     if (!_blnCommunicating)
                     {
                         _blnCommunicating = true;
+                        _blnWritingCalData = true;
                         // This class only allows writing Calibration values
                         _Controller.SetAmpCalibration(_calibration, GetCalibrationValue(_calibration));
                     }
@@ -690,13 +691,14 @@ namespace ESetIII
                 // the message box is dismissed.
                 if (Dispatcher.CheckAccess())
                 {
-                    // Reading stops after an error and is restarted only by SetControlType.
+                    // Reading stops after an error and is restarted by SetControlType or HandleCalibrate.
                     _tmrReadDataTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     lblStatus.Content = _clsResources.FindResourceString("StatusMessage:CommunicationError");
                     System.Windows.MessageBox.Show(this, strMessage, _clsResources.FindResourceString("MessageBoxTitle:SystemError"), MessageBoxButton.OK, MessageBoxImage.Error);
                     // Clears the busy flag so that a later read or write is not blocked by the
                     // failed one.
                     _blnCommunicating = false;
+                    _blnWritingCalData = false;
                     HandleControls(true);
                 }
                 else
@@ -1325,8 +1327,8 @@ namespace ESetIII
         {
             try
             {
-                // Only flags are set here. The write is started by ReceiveAmpData after the next
-                // read completes.
+                // Only flags are set and a read is scheduled here. The write is started by
+                // ReceiveAmpData after the next read completes.
                 _blnWantToWrite = true;
                 _steState = STATE.STATE_CALIBRATION;
                 // Disables editing and Close while the write is pending.
@@ -1345,6 +1347,9 @@ namespace ESetIII
                     }
                 }
                 _calibration = calibration;
+
+                // Reading may have stopped after an error, so a read is scheduled to carry the write.
+                _tmrReadDataTimer.Change(_intReadAmpsTime, Timeout.Infinite);
             }
             catch (Exception err)
             {
