@@ -28,6 +28,7 @@ namespace ESetIII
 		
 		private bool _blnDisposed;
 		private bool _blnFormLoading;
+		private bool _blnSaveFailed;
 		private CultureInfo _cicCultureInfo;
 
 		private Type _typ = Type.NONE;
@@ -152,6 +153,8 @@ namespace ESetIII
 						}
 
 						SaveData();
+						if (_blnSaveFailed)
+							return;
 						DialogResult = true;
 						break;
 					case "btnCancel":
@@ -389,6 +392,7 @@ namespace ESetIII
 
 			// Unhooks the handlers from each point control so the closed form is no longer
 			// referenced by them.
+			if (_aryControls != null)
 			foreach (Xceed.Wpf.Toolkit.DoubleUpDown u in _aryControls) {
 				u.PreviewTextInput -= TextBox_PreviewTextInput;
 				u.InputValidationError -= DoubleUpDown_InputValidationError;
@@ -624,15 +628,15 @@ namespace ESetIII
 			System.Collections.ArrayList aryPoints = null;
 			clsCurvePoint point = null;
 			int intCnt = 0;
+			_blnSaveFailed = false;
 
 			try
 			{
 				aryPoints = new ArrayList();
 
 				// Reads controls in pairs from _aryControls: even index is % min trip, odd index
-				// is time. The loop relies on the point count text matching the number of pairs
-				// held.
-				for (int i = 0; i < int.Parse(txtNumberOfPoints.Text, NumberStyles.Number, CultureInfo.InvariantCulture); i++)
+				// is time. The loop runs once for each pair held.
+				for (int i = 0; i < this._aryControls.Count / 2; i++)
 				{
 					mintrip = ((Xceed.Wpf.Toolkit.DoubleUpDown)this._aryControls[intCnt]);
 					time = ((Xceed.Wpf.Toolkit.DoubleUpDown)this._aryControls[intCnt + 1]);
@@ -655,6 +659,7 @@ namespace ESetIII
 			}
 			catch (Exception ex)
 			{
+				_blnSaveFailed = true;
 				ErrorHandling.clsEventLog.WriteError(ref _sfkState, ex, string.Empty);
 				ErrorHandling.clsErrorHandling.HandleErrors(ref _sfkState, ex, "");
 			}
