@@ -505,6 +505,7 @@ namespace ESetIII
             }
             catch (Exception e)
             {
+                this.Show();
                 clsEventLog.WriteError(ref _sfkState, e, string.Empty);
                 VelriZa.ErrorHandling.clsErrorHandling.HandleErrors(ref _sfkState, e);
             }
