@@ -562,6 +562,7 @@ namespace ESetIII
             }
             catch (Exception ex)
             {
+                this.Show();
                 clsEventLog.WriteError(ref _sfkState, ex, string.Empty);
                 clsErrorHandling.HandleErrors(ref _sfkState, ex, "");
             }
