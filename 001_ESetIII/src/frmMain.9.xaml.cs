@@ -56,8 +56,8 @@ namespace ESetIII
                 _Controller.AddObserver(this);
                 this.Show();
                 // Ready status, the command flag, the communicating flag and the controls are
-                // restored only on the normal path; if an exception is thrown they stay as set
-                // before the call.
+                // restored here on the normal path; if an exception is thrown the catch restores
+                // the window, the observer, the command flag and the controls.
                 DisplayStatusMessage(_clsResources.FindResourceString("Communications:Ready"));
                 _blnReadAmpsCanExecute = true;
                 _blnCommunicating = false;
@@ -67,6 +67,16 @@ namespace ESetIII
             {
                 clsEventLog.WriteError(ref _sfkState, ex);
                 clsErrorHandling.HandleErrors(ref _sfkState, ex);
+                if (_frmAmps != null)
+                {
+                    _Controller.RemovObserver((IView)_frmAmps);
+                }
+                _Controller.RemovObserver(this);
+                _Controller.AddObserver(this);
+                this.Show();
+                _blnReadAmpsCanExecute = true;
+                _blnCommunicating = false;
+                HandleControls(true);
             }
             finally
             {
@@ -119,6 +129,16 @@ namespace ESetIII
             {
                 clsEventLog.WriteError(ref _sfkState, ex);
                 clsErrorHandling.HandleErrors(ref _sfkState, ex);
+                if (_frmAmpsWithGFI != null)
+                {
+                    _Controller.RemovObserver(_frmAmpsWithGFI);
+                }
+                _Controller.RemovObserver(this);
+                _Controller.AddObserver(this);
+                this.Show();
+                _blnReadAmpsCanExecute = true;
+                _blnCommunicating = false;
+                HandleControls(true);
             }
             finally
             {
@@ -670,7 +690,7 @@ namespace ESetIII
             try
             {
                 // The main form is hidden while the modal password dialog is open and shown again
-                // only after the non-exception path finishes.
+                // after the dialog work finishes or fails.
                 this.Hide();
                 _frmSetPassword = new frmSetPassword(ref _sfkState, ref _clsResources);
                 logging.LogMessage("frmMain - SetupPassword: SetNewPassword: Showing Set Password window ... ");
@@ -720,6 +740,11 @@ namespace ESetIII
             {
                 clsEventLog.WriteError(ref _sfkState, ex);
                 clsErrorHandling.HandleErrors(ref _sfkState, ex);
+                _steState = STATE.STATE_NONE;
+                _blnSetupPasswordCanExecute = true;
+                _blnCommunicating = false;
+                HandleControls(true);
+                this.Show();
             }
         }
 
