@@ -167,9 +167,9 @@ namespace ESetIII
                                 dblMaxValue = double.Parse(_setControlDefaultSettings.Multiplier.Maximum, NumberStyles.Number, CultureInfo.InvariantCulture);
                                 strFormat = _setControlDefaultSettings.Multiplier.Format;
 
-                                // This parse uses the invariant culture, while the range checks
-                                // below use _cicCultureInfo.
-                                if (!double.TryParse(txtMultiplier.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out dblTempValue))
+                                // This parse uses _cicCultureInfo, the same as the range checks
+                                // below.
+                                if (!double.TryParse(txtMultiplier.Text, NumberStyles.Number, _cicCultureInfo, out dblTempValue))
                                 {
                                     txtMultiplier.Text = double.Parse(_setControlDefaultSettings.Multiplier.Default, NumberStyles.Number, CultureInfo.InvariantCulture).ToString(strFormat, _cicCultureInfo);
                                 }
@@ -180,7 +180,7 @@ namespace ESetIII
                                 dblMaxValue = double.Parse(_setControlDefaultSettings.GFIMultiplier.Maximum, NumberStyles.Number, CultureInfo.InvariantCulture);
                                 strFormat = _setControlDefaultSettings.GFIMultiplier.Format;
 
-                                if (!double.TryParse(txtMultiplier.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out dblTempValue))
+                                if (!double.TryParse(txtMultiplier.Text, NumberStyles.Number, _cicCultureInfo, out dblTempValue))
                                 {
                                     txtMultiplier.Text = double.Parse(_setControlDefaultSettings.GFIMultiplier.Default, NumberStyles.Number, CultureInfo.InvariantCulture).ToString(strFormat, _cicCultureInfo);
                                 }
@@ -227,7 +227,7 @@ namespace ESetIII
                                 dblMaxValue = double.Parse(_setControlDefaultSettings.GFIMinResponseTime.Maximum, NumberStyles.Number, CultureInfo.InvariantCulture);
                                 strFormat = _setControlDefaultSettings.GFIMinResponseTime.Format;
 
-                                if (!double.TryParse(txtMinResponseTime.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out dblTempValue))
+                                if (!double.TryParse(txtMinResponseTime.Text, NumberStyles.Number, _cicCultureInfo, out dblTempValue))
                                 {
                                     txtMinResponseTime.Text = double.Parse(_setControlDefaultSettings.GFIMinResponseTime.Default, NumberStyles.Number, CultureInfo.InvariantCulture).ToString(strFormat, _cicCultureInfo);
                                 }
@@ -273,7 +273,7 @@ namespace ESetIII
                                 intMaxValue = int.Parse(_setControlDefaultSettings.GFIInrushMinTripMultiplier.Maximum, NumberStyles.Number, CultureInfo.InvariantCulture);
                                 strFormat = _setControlDefaultSettings.GFIInrushMinTripMultiplier.Format;
 
-                                if (!int.TryParse(txtInrushMinTripMultiplier.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out intTempValue))
+                                if (!int.TryParse(txtInrushMinTripMultiplier.Text, NumberStyles.Number, _cicCultureInfo, out intTempValue))
                                 {
                                     txtInrushMinTripMultiplier.Text = int.Parse(_setControlDefaultSettings.GFIInrushMinTripMultiplier.Default, NumberStyles.Number, CultureInfo.InvariantCulture).ToString(strFormat, _cicCultureInfo);
                                 }
@@ -314,7 +314,7 @@ namespace ESetIII
                                 dblMaxValue = double.Parse(_setControlDefaultSettings.GFIInrushActiveTime.Maximum, NumberStyles.Number, CultureInfo.InvariantCulture);
                                 strFormat = _setControlDefaultSettings.GFIInrushActiveTime.Format;
 
-                                if (!double.TryParse(txtInrushActiveTime.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out dblTempValue))
+                                if (!double.TryParse(txtInrushActiveTime.Text, NumberStyles.Number, _cicCultureInfo, out dblTempValue))
                                 {
                                     txtInrushActiveTime.Text = double.Parse(_setControlDefaultSettings.GFIInrushActiveTime.Default, NumberStyles.Number, CultureInfo.InvariantCulture).ToString(strFormat, _cicCultureInfo);
                                 }
@@ -367,7 +367,8 @@ namespace ESetIII
                                     }
                                 }
 
-                                if (!int.TryParse(txtInstantaneousTrip.Text, NumberStyles.Number, _cicCultureInfo, out intTempValue))
+                                if (!int.TryParse(txtInstantaneousTrip.Text, NumberStyles.Number, _cicCultureInfo, out intTempValue) &&
+                                    txtInstantaneousTrip.Text.ToLower() != _clsResources.FindResourceString("Constant:Disabled").ToLower())
                                 {
                                     // The phase default may be the Disabled word itself. In that
                                     // case it is copied in directly, because int.Parse would throw
@@ -398,7 +399,8 @@ namespace ESetIII
                                     }
                                 }
 
-                                if (!int.TryParse(txtInstantaneousTrip.Text, NumberStyles.Number, _cicCultureInfo, out intTempValue))
+                                if (!int.TryParse(txtInstantaneousTrip.Text, NumberStyles.Number, _cicCultureInfo, out intTempValue) &&
+                                    txtInstantaneousTrip.Text.ToLower() != _clsResources.FindResourceString("Constant:Disabled").ToLower())
                                 {
                                     // The GFI default is tried as a number first. If it is not
                                     // numeric it is copied in verbatim, for example the Disabled
@@ -468,7 +470,7 @@ namespace ESetIII
                                 dblMaxValue = double.Parse(_setControlDefaultSettings.GFITimeDelay.Maximum, NumberStyles.Number, CultureInfo.InvariantCulture);
                                 strFormat = _setControlDefaultSettings.GFITimeDelay.Format;
 
-                                if (!double.TryParse(txtTimeDelay.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out dblTempValue))
+                                if (!double.TryParse(txtTimeDelay.Text, NumberStyles.Number, _cicCultureInfo, out dblTempValue))
                                 {
                                     txtTimeDelay.Text = double.Parse(_setControlDefaultSettings.GFITimeDelay.Default, NumberStyles.Number, CultureInfo.InvariantCulture).ToString(strFormat, _cicCultureInfo);
                                 }
