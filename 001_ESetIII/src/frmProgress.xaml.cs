@@ -610,6 +610,11 @@ namespace ESetIII {
         /// abort, completion, error or the title bar, so no tick runs against a closed window.
         /// </summary>
         protected void Form_Closing(object sender, CancelEventArgs e) {
+            // No DialogResult means the window was closed from the title bar before completion.
+            if (DialogResult == null && _steState == STATE.OK) {
+                _steState = STATE.ABORTED;
+            }
+
             if (_tmrCalculationTimer != null) {
                 _tmrCalculationTimer.Stop();
                 _tmrCalculationTimer.Tick -= new EventHandler(CalculationTimer_Tick);
