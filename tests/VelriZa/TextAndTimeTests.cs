@@ -36,6 +36,8 @@ namespace VelriZa.Tests
         {
             Assert.Equal(new DateTime(2024, 3, 5, 10, 0, 0), clsDateTimeHelpers.RoundNearest(new DateTime(2024, 3, 5, 10, 7, 30), 15));
             Assert.Equal(new DateTime(2024, 3, 5, 10, 15, 0), clsDateTimeHelpers.RoundNearest(new DateTime(2024, 3, 5, 10, 8, 0), 15));
+            // On the hour the seconds are dropped too.
+            Assert.Equal(new DateTime(2024, 3, 5, 10, 0, 0), clsDateTimeHelpers.RoundNearest(new DateTime(2024, 3, 5, 10, 0, 45), 15));
         }
 
         [Fact]

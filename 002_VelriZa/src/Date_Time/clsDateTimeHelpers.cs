@@ -28,7 +28,7 @@ namespace VelriZa.Date_Time
         {
             DateTime dtmResult = time;
 
-            if (time.Minute > 0)
+            if (time.Minute > 0 || time.Second > 0 || time.Millisecond > 0)
             {
                 DateTime resultOne;
 
