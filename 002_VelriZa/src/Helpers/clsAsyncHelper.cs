@@ -25,7 +25,7 @@ namespace VelriZa.Helpers
 			{
 				// Handle Exception
 
-				throw new Exception("clsAsyncHelper - Forget", ex);
+				System.Diagnostics.Trace.TraceError("clsAsyncHelper - Forget: {0}", ex);
 			}
 		}
 	}
