@@ -95,6 +95,9 @@ namespace VelriZa.Tests
             Assert.Equal("b", tbl.Rows[1]["Key"]);
             Assert.Equal(2, tbl.Rows[1]["Value"]);
             Assert.Throws<ArgumentException>(() => ((IList<string>)null).ListToDataTable());
+            // A nullable property gets a column of its value type, and a null is stored as DBNull.
+            DataTable tblNullable = new List<KeyValuePair<string, int?>> { new KeyValuePair<string, int?>("c", null) }.ListToDataTable();
+            Assert.Equal((typeof(int), (object)DBNull.Value), (tblNullable.Columns["Value"].DataType, tblNullable.Rows[0]["Value"]));
         }
 
         [Fact]

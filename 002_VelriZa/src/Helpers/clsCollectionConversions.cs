@@ -31,7 +31,7 @@ namespace VelriZa.Helpers
 					for (int i = 0; i < props.Count; i++)
 					{
 						pdCurrent = props[i];
-						tbl.Columns.Add(pdCurrent.Name, pdCurrent.PropertyType);
+						tbl.Columns.Add(pdCurrent.Name, Nullable.GetUnderlyingType(pdCurrent.PropertyType) ?? pdCurrent.PropertyType);
 					} // for loop
 
 					// One buffer is reused for every row; Rows.Add copies the values, so the reuse
