@@ -1121,7 +1121,7 @@ namespace ESetIII.Classes.Controls
                     // the 8 password bytes.
                     bytPassword = new Byte[bytData.Length-1];
                     Buffer.BlockCopy(bytData, 0, bytPassword, 0, bytPassword.Length);
-                    _strCurrentPassword = System.Text.Encoding.ASCII.GetString(bytPassword);
+                    _strCurrentPassword = System.Text.Encoding.ASCII.GetString(bytPassword).TrimEnd('\0');
 
                 }
                 else
@@ -1162,7 +1162,7 @@ namespace ESetIII.Classes.Controls
                 // Inrush active time arrives little-endian in tenths of a second. For example,
                 // bytes 15, 0 give 15 / 10 = "1.5". WriteCalibrationSettings multiplies by 10 to
                 // go back to this unit.
-                _clsSettings.InrushActiveTime = ((bytData[4] + bytData[5] * 256) / 10f).ToString();
+                _clsSettings.InrushActiveTime = ((bytData[4] + bytData[5] * 256) / 10f).ToString(CultureInfo.InvariantCulture);
                 _clsSettings.CurveType = DetermineCurveType(bytData[6]);
                 _clsSettings.Divisor = bytData[7].ToString();
                 _clsSettings.Scaler = bytData[8].ToString();
@@ -1190,7 +1190,7 @@ namespace ESetIII.Classes.Controls
                 // OC time delay arrives little-endian in milliseconds and is shown in seconds. For
                 // example, bytes 250, 0 give "0.25". WriteCalibrationSettings multiplies by 1000
                 // before upload.
-                _clsSettings.OCTimeDelay = ((bytData[12] + bytData[13] * 256) / 1000f).ToString();
+                _clsSettings.OCTimeDelay = ((bytData[12] + bytData[13] * 256) / 1000f).ToString(CultureInfo.InvariantCulture);
                 // Instantaneous trip is a plain little-endian 16-bit value. For example, bytes 44,
                 // 1 give 1 * 256 + 44 = "300".
                 _clsSettings.InstantaneousTrip = (bytData[16] + bytData[17] * 256).ToString();
@@ -1217,9 +1217,9 @@ namespace ESetIII.Classes.Controls
                 // bytes in hundredths. For example, bytes 250, 0 give an adder of "2.5".
                 if (bytData.Length >= 38)
                 {
-                    _clsSettings.Adder = ((bytData[33] + bytData[34] * 256) / 100f).ToString();
-                    _clsSettings.Multiplier = (bytData[35] / 100f).ToString();
-                    _clsSettings.MinimumResponseTime = (bytData[36] / 100f).ToString();
+                    _clsSettings.Adder = ((bytData[33] + bytData[34] * 256) / 100f).ToString(CultureInfo.InvariantCulture);
+                    _clsSettings.Multiplier = (bytData[35] / 100f).ToString(CultureInfo.InvariantCulture);
+                    _clsSettings.MinimumResponseTime = (bytData[36] / 100f).ToString(CultureInfo.InvariantCulture);
                 }
                 else
                 {
