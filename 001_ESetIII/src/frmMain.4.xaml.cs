@@ -638,19 +638,19 @@ namespace ESetIII
                     case clsBRARIMEXBase.ControlTypes.SINGLE_PHASE_V2:
                         // V2 values are typed in. Parsing uses _cicCultureInfo with
                         // NumberStyles.Number, so separators follow that culture, and the result
-                        // is rewritten with the thread's current culture by ToString(). Text that
+                        // is written with the invariant culture that the upload parses. Text that
                         // does not parse throws into the catch block.
-                        cls.MinimumTrip = double.Parse(txtMinTrip.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
-                        cls.Adder = double.Parse(txtAdder.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
-                        cls.Multiplier = double.Parse(txtMultiplier.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
-                        cls.MinimumResponseTime = double.Parse(txtMinResponseTime.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
-                        cls.InrushMinimumTripMultiplier = double.Parse(txtInrushMinTripMultiplier.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
-                        cls.InrushActiveTime = double.Parse(txtInrushActiveTime.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
+                        cls.MinimumTrip = double.Parse(txtMinTrip.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                        cls.Adder = double.Parse(txtAdder.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                        cls.Multiplier = double.Parse(txtMultiplier.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                        cls.MinimumResponseTime = double.Parse(txtMinResponseTime.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                        cls.InrushMinimumTripMultiplier = double.Parse(txtInrushMinTripMultiplier.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                        cls.InrushActiveTime = double.Parse(txtInrushActiveTime.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
                         // Instantaneous trip accepts the localized "Disabled" word, compared
                         // case-insensitively, and sends it as "0"; otherwise it must parse as an
                         // integer.
                         cls.InstantaneousTrip = txtInstantaneousTrip.Text.ToLower() == _clsResources.FindResourceString("Constant:Disabled").ToLower() ? "0" : int.Parse(txtInstantaneousTrip.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
-                        cls.OCTimeDelay = double.Parse(txtTimeDelay.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
+                        cls.OCTimeDelay = double.Parse(txtTimeDelay.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
                         cls.CurveName = cboCurve.SelectedItem.ToString();
                         cls.CurveNumber = DetermineCurveNumber();
                         cls.CurveType = DetermineSelectedCurveType();
@@ -680,14 +680,14 @@ namespace ESetIII
                         // copied from _clsSettings so its stored values are preserved.
                         if (_smdCurrentMode == SettingsMode.PHASE)
                         {
-                            cls.MinimumTrip = double.Parse(txtMinTrip.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
-                            cls.Adder = double.Parse(txtAdder.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
-                            cls.Multiplier = double.Parse(txtMultiplier.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
-                            cls.MinimumResponseTime = double.Parse(txtMinResponseTime.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
-                            cls.InrushMinimumTripMultiplier = double.Parse(txtInrushMinTripMultiplier.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
-                            cls.InrushActiveTime = double.Parse(txtInrushActiveTime.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
+                            cls.MinimumTrip = double.Parse(txtMinTrip.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                            cls.Adder = double.Parse(txtAdder.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                            cls.Multiplier = double.Parse(txtMultiplier.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                            cls.MinimumResponseTime = double.Parse(txtMinResponseTime.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                            cls.InrushMinimumTripMultiplier = double.Parse(txtInrushMinTripMultiplier.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                            cls.InrushActiveTime = double.Parse(txtInrushActiveTime.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
                             cls.InstantaneousTrip = txtInstantaneousTrip.Text.ToLower() == _clsResources.FindResourceString("Constant:Disabled").ToLower() ? "0" : int.Parse(txtInstantaneousTrip.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
-                            cls.OCTimeDelay = double.Parse(txtTimeDelay.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
+                            cls.OCTimeDelay = double.Parse(txtTimeDelay.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
 
                             // With no curve selected, an empty name and curve number -1 are sent
                             // instead of throwing.
@@ -736,14 +736,14 @@ namespace ESetIII
                             cls.Divisor = _clsSettings.Divisor;
                             cls.Scaler = _clsSettings.Scaler;
 
-                            cls.GFIMinimumTrip = double.Parse(txtMinTrip.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
-                            cls.GFIAdder = double.Parse(txtAdder.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
-                            cls.GFIMultiplier = double.Parse(txtMultiplier.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
-                            cls.GFIMinimumResponseTime = double.Parse(txtMinResponseTime.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
-                            cls.GFIInrushMinimumTripMultiplier = double.Parse(txtInrushMinTripMultiplier.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
-                            cls.GFIInrushActiveTime = double.Parse(txtInrushActiveTime.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
+                            cls.GFIMinimumTrip = double.Parse(txtMinTrip.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                            cls.GFIAdder = double.Parse(txtAdder.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                            cls.GFIMultiplier = double.Parse(txtMultiplier.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                            cls.GFIMinimumResponseTime = double.Parse(txtMinResponseTime.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                            cls.GFIInrushMinimumTripMultiplier = double.Parse(txtInrushMinTripMultiplier.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                            cls.GFIInrushActiveTime = double.Parse(txtInrushActiveTime.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
                             cls.GFIInstantaneousTrip = txtInstantaneousTrip.Text.ToLower() == _clsResources.FindResourceString("Constant:Disabled").ToLower() ? "0" : int.Parse(txtInstantaneousTrip.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
-                            cls.GFITimeDelay = double.Parse(txtTimeDelay.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString();
+                            cls.GFITimeDelay = double.Parse(txtTimeDelay.Text.Trim(), System.Globalization.NumberStyles.Number, _cicCultureInfo).ToString(System.Globalization.CultureInfo.InvariantCulture);
 
                             // In ground mode the curve selection belongs to the ground-fault
                             // curve; without a selection it falls back to an empty name, -1 and
