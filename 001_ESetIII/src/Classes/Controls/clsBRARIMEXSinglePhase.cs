@@ -978,7 +978,7 @@ namespace ESetIII.Classes.Controls
                 }
                 else
                 {
-                    for (int i = 0; i < 8; i++)
+                    for (int i = 0; i < PASSWORD_LENGTH; i++)
                     {
                         bytData[i + 5] = 0xFF;
                     }

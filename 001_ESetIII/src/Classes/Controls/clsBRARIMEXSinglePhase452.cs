@@ -762,7 +762,7 @@ namespace ESetIII.Classes.Controls
                 }
                 else
                 {
-                    for (int i = 0; i < 8; i++)
+                    for (int i = 0; i < PASSWORD_LENGTH; i++)
                     {
                         bytData[i + 5] = (Byte)255;
                     }
@@ -1113,7 +1113,7 @@ namespace ESetIII.Classes.Controls
                     intCount++;
                 }
 
-                if (intCount == 8)
+                if (intCount == PASSWORD_LENGTH)
                 {
                     objLogging.LogMessage("clsBRARIMEXSinglePhase452 - HandleReadPassword: Password is set ... ");
                     _blnUsePassword = true;

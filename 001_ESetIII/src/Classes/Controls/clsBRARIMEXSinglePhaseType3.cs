@@ -660,7 +660,7 @@ namespace ESetIII.Classes.Controls
                 }
                 else
                 {
-                    for (Int32 inti = 0; inti < 8; inti++)
+                    for (Int32 inti = 0; inti < PASSWORD_LENGTH; inti++)
                     {
                         bytUpload[inti + 5] = 0xff;
                     }
@@ -961,7 +961,7 @@ namespace ESetIII.Classes.Controls
                     intCount++;
                 }
 
-                if (intCount == 8) //8 is the password size
+                if (intCount == PASSWORD_LENGTH)
                 {
                     sfkLogging.LogMessage("clsBRARIMEXSinglePhaseType3 - HandleReadPassword: Password is set ... ");
                     _blnUsePassword = true;

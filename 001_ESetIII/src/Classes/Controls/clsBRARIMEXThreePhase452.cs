@@ -938,7 +938,7 @@ namespace ESetIII.Classes.Controls
                 {
                     // No password is encoded as all 0xFF. HandleReadPassword treats a 0xFF byte as
                     // the end of the password.
-                    for (int i = 0; i < 8; i++)
+                    for (int i = 0; i < PASSWORD_LENGTH; i++)
                     {
                         bytMessage[i + 5] = 0xFF;
                     }
@@ -1339,7 +1339,7 @@ namespace ESetIII.Classes.Controls
                 }
                 // The password counts as set only when all 8 bytes come before any 0xFF. Fewer
                 // bytes count as not set.
-                if (intCounter == 8)
+                if (intCounter == PASSWORD_LENGTH)
                 {
                     clsEventLog.LogMessage("clsBRARIMEXThreePhase452 - HandleReadPassword: Password is set ... ");
                     _blnUsePassword = true;

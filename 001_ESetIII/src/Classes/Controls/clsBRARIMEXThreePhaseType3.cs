@@ -753,7 +753,7 @@ namespace ESetIII.Classes.Controls
                 }
                 else
                 {
-                    for (int i = 0; i < 8; i++)
+                    for (int i = 0; i < PASSWORD_LENGTH; i++)
                     {
                         bytCommand[i + 5] = 0xFF;
                     }
@@ -1051,7 +1051,7 @@ namespace ESetIII.Classes.Controls
                 }
                 // Only a full 8-byte password counts as set. A shorter run before 0xFF is treated
                 // as no password.
-                if (intPasswordIndex == 8)
+                if (intPasswordIndex == PASSWORD_LENGTH)
                 {
                     clsLog.LogMessage("clsBRARIMEXThreePhaseType3 - HandleReadPassword: Password is set ... ");
                     _blnUsePassword = true;
