@@ -147,7 +147,7 @@ namespace ESetIII
 						// name in SaveData.
 						if (txtCurveName.Text.Trim() == "")
 						{
-							MessageBox.Show(this, _clsResources.FindResourceString("MessageBoxMessage:EnterCurveName"), _clsResources.FindResourceString("MessageBoxTitle:SystemError").ToString(), MessageBoxButton.OK, MessageBoxImage.Error);
+							MessageBox.Show(this, _clsResources.FindResourceString("MessageBoxMessage:EnterCurveName"), _clsResources.FindResourceString("MessageBoxTitle:SystemError"), MessageBoxButton.OK, MessageBoxImage.Error);
 							txtCurveName.Focus();
 							return;
 						}

@@ -1055,13 +1055,13 @@ namespace ESetIII.Classes.Controls
                             bytCommand[6] = (Byte)0x34; //For Amp Data 52
                             // Byte.Parse throws for values above 255 or below 0, so a minimum trip
                             // that does not fit in one byte stops the upload in the catch below.
-                            bytCommand[7] = (Byte)Byte.Parse(_clsUploadSettings.MinimumTrip, System.Globalization.NumberStyles.Number,
+                            bytCommand[7] = Byte.Parse(_clsUploadSettings.MinimumTrip, System.Globalization.NumberStyles.Number,
                                 System.Globalization.CultureInfo.InvariantCulture);
                             bytCommand[8] = (Byte)0x34; //For Amp Data 52
-                            bytCommand[9] = (Byte)Byte.Parse(_clsUploadSettings.InrushMinimumTripMultiplier, System.Globalization.NumberStyles.Number,
+                            bytCommand[9] = Byte.Parse(_clsUploadSettings.InrushMinimumTripMultiplier, System.Globalization.NumberStyles.Number,
                                 System.Globalization.CultureInfo.InvariantCulture);
                             bytCommand[10] = (Byte)0x34;
-                            bytCommand[11] = (Byte)Byte.Parse(_clsUploadSettings.InrushActiveTime, System.Globalization.NumberStyles.Number,
+                            bytCommand[11] = Byte.Parse(_clsUploadSettings.InrushActiveTime, System.Globalization.NumberStyles.Number,
                                 System.Globalization.CultureInfo.InvariantCulture);
                                 bytCommand[12] = (Byte)0x34;
                             // The curve type is turned back into the device's numeric id, the
