@@ -64,11 +64,6 @@ namespace ESetIII.Classes.Helpers
         /// process, not just per object.
         /// </summary>
         private static object _objCommLock = new object();
-
-        /// <summary>
-        /// True while a request holds the lock, so a nested call on the same thread is refused.
-        /// </summary>
-        private static bool _blnRequestInProgress = false;
         #endregion
 
         #region Public Methods
@@ -83,16 +78,10 @@ namespace ESetIII.Classes.Helpers
         {
             // TryEnter does not wait, so a second caller fails straight away with a busy
             // exception. The lock is held across Send and the wait, and it is released only in
-            // CleanUp.
-            if (Monitor.TryEnter(_objCommLock))
+            // CleanUp. The lock is re-entrant, so a nested call on the thread that holds it (through
+            // DoEvents in WaitForResponse) is refused as busy too.
+            if (!Monitor.IsEntered(_objCommLock) && Monitor.TryEnter(_objCommLock))
             {
-                if (_blnRequestInProgress)
-                {
-                    Monitor.Exit(_objCommLock);
-                    throw new CommunicationsBusyException();
-                }
-                _blnRequestInProgress = true;
-
                 // Need to add the event handlers BEFORE sending the message out.  Otherwise, the handler might not get called because the
                 // handler was not setup yet.
                 AddEventHandlers();
@@ -281,7 +270,6 @@ namespace ESetIII.Classes.Helpers
             _areInvalidSettingsReceived = null;
 
             // Release the busy lock.            
-            _blnRequestInProgress = false;
             Monitor.Exit(_objCommLock);
         }
         #endregion
