@@ -432,14 +432,10 @@ namespace ESetIII
 							// After a save the list is fetched again from the controller and the
 							// tabs are rebuilt, so the new curve appears ticked and the count is
 							// redone.
+							// Ticks made in the dialog are written to the curves first; the refetched list
+							// holds the same curve objects, so the rebuilt tabs keep them.
+							SaveCurves();
 							UpdateCurveList();
-							// Ticks made in the dialog are carried onto the refetched curves before the
-							// tabs are rebuilt.
-							foreach (clsBRARIMEXCurveBase objCurve in _aryCurves)
-							{
-								bool? blnTick = FindTick(objCurve);
-								if (blnTick.HasValue) objCurve.Selected = blnTick.Value;
-							}
 							FillCurves();
 							MessageBox.Show(this, _clsResources.FindResourceString("MessageBoxMessage:CurveImportSuccessful"), _clsResources.FindResourceString("MessageBoxTitle:Confirmation"), MessageBoxButton.OK, MessageBoxImage.Information);
 						}
@@ -543,17 +539,6 @@ namespace ESetIII
 				clsEventLog.WriteError(ref _sfkState, exc, string.Empty);
 				clsErrorHandling.HandleErrors(ref _sfkState, exc, "");
 			}
-		}
-
-		/// <summary>
-		/// The tick shown for the curve in the list of its curve type; null when the curve is not listed.
-		/// </summary>
-		private bool? FindTick(clsBRARIMEXCurveBase objCurve)
-		{
-			ItemCollection items = objCurve.CurveType == clsBRARIMEXCurveBase.CurveTypes.FUSE ? lstFuse.Items : objCurve.CurveType == clsBRARIMEXCurveBase.CurveTypes.RELAY ? lstRelay.Items : lstCustom.Items;
-			foreach (CheckBox objItem in items)
-				if (objItem.Content.ToString() == objCurve.Name) return objItem.IsChecked == true;
-			return null;
 		}
 
 		private void UpdateCurveList()
