@@ -140,6 +140,21 @@ namespace ESetIII.Tests.Model
         }
 
         [Fact]
+        public void ResourcesReleasedWithTheControllerAreHadAgain()
+        {
+            VelriZa.State.clsState sfkState = new VelriZa.State.clsState();
+            clsResources res = clsResources.Instance(ref sfkState);
+            clsController ctl = Load(CopyShippedStore());
+            ctl.SetResources(ref res);
+
+            ctl.Dispose();
+
+            clsResources resAgain = clsResources.Instance(ref sfkState);
+            Assert.NotNull(resAgain);
+            Assert.NotSame(res, resAgain);
+        }
+
+        [Fact]
         public void StoreWithoutUserSettingsIsReported()
         {
             string strFile = CopyShippedStore();

@@ -68,10 +68,9 @@ namespace ESetIII.Classes
 			// Guards against running the cleanup twice when Dispose is called more than once.
 			if (!this._blnDisposed) 
 			{
-				// Clearing the static fields drops the shared instance, so it is no longer
-				// returned from this object.
+				// Clearing the static instance drops the shared instance, so the next call to
+				// Instance creates a new one under the same lock.
 				_instance = null;
-				_syncRoot = null;
 				_sfkState = null;
 				this._blnDisposed = true;
 			}
