@@ -258,8 +258,7 @@ namespace ESetIII
                     oLogging.LogMessage("frmMain - HandleSelectCurves: Save selected curves cancelled");
 
                 _frmCurveSelect = null;
-                // If the dialog throws, the catch skips this line and the main window stays
-                // hidden.
+                // If the dialog or the save throws, the catch shows the main window again.
                 Show();
 
                 oReturn = true;
@@ -268,6 +267,7 @@ namespace ESetIII
             {
                 clsEventLog.WriteError(ref _sfkState, ex, string.Empty);
                 clsErrorHandling.HandleErrors(ref _sfkState, ex, "");
+                Show();
             }
             finally
             {
