@@ -1385,18 +1385,6 @@ namespace ESetIII.Classes.Controls
                 {
                     objLogging.LogMessage("clsBRARIMEXSinglePhase452 - HandleWriteAmpCalibrationEndRecord: Write Amp Calibration End Of Record was successful ... ");
 
-                    // The cached password state is updated only after the control acknowledges the
-                    // end of record, so a failed write leaves the previous state in place.
-                    if (_strPassword != string.Empty)
-                    {
-                        _blnUsePassword = true;
-                        _strCurrentPassword = _strPassword;
-                    }
-                    else
-                    {
-                        _blnUsePassword = false;
-                        _strCurrentPassword = string.Empty;
-                    }
                     // wait some time for the restart delay before raising observer
                     Thread.Sleep(int.Parse(ConfigurationManager.AppSettings["CalibrationRestartDelay"].ToString(), System.Globalization.NumberStyles.Number, CultureInfo.InvariantCulture));
                     ThreadPool.QueueUserWorkItem(new WaitCallback(NotifyObserversWriteAmpCalibrationComplete));

@@ -1205,19 +1205,6 @@ namespace ESetIII.Classes.Controls
                 {
                     sfkLogging.LogMessage("clsBRARIMEXSinglePhaseType3 - HandleWriteAmpCalibrationEndRecord: Write Amp Calibration End Of Record was successful ... ");
 
-                    // On success, the cached password is updated from _strPassword so that later
-                    // checks match what the control now holds.
-                    if (_strPassword != String.Empty)
-                    {
-                        _blnUsePassword = true;
-                        _strCurrentPassword = _strPassword;
-                    }
-                    else
-                    {
-                        _blnUsePassword = false;
-                        _strCurrentPassword = String.Empty;
-                    }
-
                     //must sleep for a second or two in order for the control to recalculate the amp position in memory.
                     Thread.Sleep(Int32.Parse(System.Configuration.ConfigurationManager.AppSettings["CalibrationRestartDelay"].ToString(), NumberStyles.Number, CultureInfo.InvariantCulture));
                     ThreadPool.QueueUserWorkItem(NotifyObserversWriteAmpCalibrationComplete);

@@ -1665,18 +1665,6 @@ namespace ESetIII.Classes.Controls
                 {
                     clsEventLog.LogMessage("clsBRARIMEXThreePhase452 - HandleWriteAmpCalibrationEndRecord: Write Amp Calibration End Of Record was successful ... ");
 
-                    // The cached password state is updated from _strPassword after a calibration
-                    // write as well as after a password write.
-                    if (_strPassword != string.Empty)
-                    {
-                        _blnUsePassword = true;
-                        _strCurrentPassword = _strPassword;
-                    }
-                    else
-                    {
-                        _blnUsePassword = false;
-                        _strCurrentPassword = string.Empty;
-                    }
                     // The delay comes from the CalibrationRestartDelay app setting and is parsed
                     // as milliseconds. A missing key throws here, before observers are told the
                     // write completed.

@@ -1312,16 +1312,6 @@ namespace ESetIII.Classes.Controls
                 if (bytData[0] == 0xAB)
                 {
                     clsLog.LogMessage("clsBRARIMEXThreePhaseType3 - HandleWriteAmpCalibrationEndRecord: Write Amp Calibration End Of Record was successful ... ");
-                    if (_strPassword != string.Empty)
-                    {
-                        _blnUsePassword = true;
-                        _strCurrentPassword = _strPassword;
-                    }
-                    else
-                    {
-                        _blnUsePassword = false;
-                        _strCurrentPassword = string.Empty;
-                    }
                     // Waits for the control to restart after calibration before reporting
                     // completion. A missing CalibrationRestartDelay setting throws here, before
                     // observers are notified.
